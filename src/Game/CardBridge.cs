@@ -62,6 +62,56 @@ namespace SpellBrigadeDash.Game
         }
 
         /// <summary>
+        /// The shop sync, every <see cref="SyncInterval"/>: finds the shop's item database, prepares a
+        /// new one once, keeps our templates in its list in step with the cards on offer, re-checks
+        /// the texts now and then and follows the shop panel.
+        /// </summary>
+        public static void Update(IReadOnlyList<DashCardDef> cards, DashProgress progress, float now)
+        {
+            if (!ModConfig.ShopCards.Value || now < _nextSync) return;
+            _nextSync = now + SyncInterval;
+            try
+            {
+                var manager = FindStoreManager();
+                var db = manager != null ? FindDatabase(manager) : null;
+                var list = db?.items;
+                if (list == null)
+                {
+                    if (_db != null) Forget("the shop's item database went away");
+                    return;
+                }
+                if (_db == null || _db.Pointer != db.Pointer || _liveManager == null || _liveManager.Pointer != manager.Pointer)
+                {
+                    // A new database or manager (a new run): its stats, texts and the discovery logs, once.
+                    _db = db;
+                    _liveManager = manager;
+                    MakeStatApplicable(manager);
+                    EnsureTexts(cards, list);
+                    _nextTextCheck = now + TextCheckInterval;
+                    if (!_realItemsLogged && ModConfig.DiscoveryEnabled.Value) ProbeEquivalence(list);
+                    LogRealItems(list);
+                }
+                // The list itself, or its length (the game added or took items), or the cards on offer changed.
+                var wanted = DashCards.Available(cards, progress).ToList();
+                var ids = string.Join(",", wanted.Select(c => c.Id));
+                if (list.Pointer != _dbList || _signature != $"{list.Count}|{ids}")
+                {
+                    Rebuild(list, wanted);
+                    _dbList = list.Pointer;
+                    _signature = $"{list.Count}|{ids}";
+                }
+                if (now >= _nextTextCheck)
+                {
+                    // A language change loads new string tables without our entries.
+                    _nextTextCheck = now + TextCheckInterval;
+                    EnsureTexts(cards, list);
+                }
+                WatchShop(manager);
+            }
+            catch (Exception e) { ModLog.ErrorThrottled("CardBridge.Update", e, now, 10f); }
+        }
+
+        /// <summary>
         /// Hooks the shop's pick method with a prefix: <c>StoreManager.ChooseShopItem</c>, or
         /// <c>ChooseCharacterImprovement</c> when the first can't be patched.
         /// </summary>

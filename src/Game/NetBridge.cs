@@ -1,6 +1,7 @@
 /*
  * Stands in for co-op dash messaging: invulnerability is applied on each player's own machine, so
- * calling SendDash only logs that fact once and sends nothing.
+ * calling SendDash only logs that fact once and sends nothing. DetectLibraries names the networking
+ * libraries already loaded, for the discovery report.
  */
 namespace SpellBrigadeDash.Game;
 
@@ -13,6 +14,48 @@ namespace SpellBrigadeDash.Game;
 /// </summary>
 internal static class NetBridge
 {
+    // Assembly name to pretty name. The Il2Cpp builds get an "Il2Cpp" prefix.
+    private static readonly (string Namespace, string Pretty)[] Known =
+    {
+        ("Mirror",                              "Mirror"),
+        ("FishNet.Runtime",                     "FishNet"),
+        ("Unity.Netcode.Runtime",               "Unity Netcode for GameObjects"),
+        ("PhotonUnityNetworking",               "Photon PUN 2"),
+        ("PhotonRealtime",                      "Photon Realtime"),
+        ("Fusion.Runtime",                      "Photon Fusion"),
+        ("Fusion.Unity",                        "Photon Fusion"),
+        ("com.rlabrecque.steamworks.net",       "Steamworks.NET"),
+        ("Facepunch.Steamworks.Win64",          "Facepunch.Steamworks"),
+        ("Unity.Networking.Transport",          "Unity Transport"),
+        ("Coherence.Core",                      "coherence"),
+        ("Netick",                              "Netick"),
+        ("Epic.OnlineServices",                 "Epic Online Services"),
+        ("HeathenEngineering.SteamworksIntegration", "Heathen Steamworks"),
+        ("Purrnet",                             "PurrNet"),
+        ("PurrNet",                             "PurrNet"),
+    };
+
+    /// <summary>
+    /// Each entry matches case-insensitively against both the plain name and the "Il2Cpp"-prefixed
+    /// name. Entries with the same pretty name still show separately because the text includes the
+    /// assembly name.
+    /// </summary>
+    public static List<string> DetectLibraries()
+    {
+        var present = AppDomain.CurrentDomain.GetAssemblies()
+            .Select(a => a.GetName().Name ?? "")
+            .ToHashSet(StringComparer.OrdinalIgnoreCase);
+
+        var found = new List<string>();
+        foreach (var (ns, pretty) in Known)
+        {
+            // A loaded assembly "Il2CppMirror" gives "Mirror (Mirror)".
+            if (present.Contains(ns) || present.Contains("Il2Cpp" + ns))
+                found.Add(pretty + " (" + ns + ")");
+        }
+        return found.Distinct().ToList();
+    }
+
     /// <summary>
     /// Logs once that each player's own mod protects them while dashing; nothing is sent
     /// to the other computers.

@@ -3,17 +3,24 @@
  * address. Built by the Il2CppInterop stand-in's project with gcc, loaded as "kernel32.dll". */
 #include <stdint.h>
 #include <stddef.h>
+#include <stdlib.h>
 
 typedef struct { uint32_t BeginAddress, EndAddress, UnwindData; } RUNTIME_FUNCTION;
 typedef struct { RUNTIME_FUNCTION *entries; uint32_t count; uint64_t base; } TABLE;
 
-#define MAX_TABLES 64
-static TABLE tables[MAX_TABLES];
-static int table_count;
+static TABLE *tables;
+static int table_count, table_room;
 
 unsigned char RtlAddFunctionTable(RUNTIME_FUNCTION *functionTable, uint32_t entryCount, uint64_t baseAddress)
 {
-    if (table_count >= MAX_TABLES || functionTable == NULL) return 0;
+    if (functionTable == NULL) return 0;
+    if (table_count == table_room)
+    {
+        TABLE *grown = realloc(tables, sizeof(TABLE) * (table_room ? table_room * 2 : 64));
+        if (grown == NULL) return 0;
+        tables = grown;
+        table_room = table_room ? table_room * 2 : 64;
+    }
     tables[table_count].entries = functionTable;
     tables[table_count].count = entryCount;
     tables[table_count].base = baseAddress;
