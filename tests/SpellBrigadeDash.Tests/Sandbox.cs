@@ -1,6 +1,9 @@
 using System.Reflection;
 using System.Runtime.Loader;
 
+// Sessions share the process (native tables, Harmony), so tests run one at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace SpellBrigadeDash.Tests;
 
 /// <summary>
