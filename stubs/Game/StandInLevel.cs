@@ -3,7 +3,7 @@
 //   StandInLevel.Build(remote: true, WizardBody.CharacterController);
 //   StandInLevel.LoadMenu();                                // scene "MainMenu": no run
 // The level: a MainCamera; the local wizard at the origin facing +z (GameplayPlayer, identity, motor,
-// health 100/100, stats, a "Body" sprite, a "SpellsCanvas" with a bigger spell icon, a FireVisualizer,
+// health 100/100, stats, a "Body" (a skinned mesh; a sprite in 2D), a "SpellsCanvas" with a bigger spell icon, a FireVisualizer,
 // "TeleportBurst" and "SpeedLines" particle systems) on layer "Player"; optionally a remote wizard
 // (client 1) at (-4, 0, -3); a wall on "Obstacles" whose face is at x = 2; a walkable NavMesh over
 // x, z in [-8, 8]; three enemies on "Enemies" (Goblin on the +z path at z = 1.5, one beside it at
@@ -36,7 +36,8 @@ public sealed class StandInLevel
     public PlayerHealthContainer Health;
     public PlayerMotor Motor;
     public PlayerStats Stats;
-    public SpriteRenderer Body, SpellIcon;
+    public Renderer Body;
+    public SpriteRenderer SpellIcon;
     public FireVisualizer Fire;
     public ParticleSystem TeleportBurst, SpeedLines;
     public GameObject Wall;
@@ -127,7 +128,7 @@ public sealed class StandInLevel
         Health = Wizard.HealthContainer;
         Motor = Wizard.PlayerMotor;
         Stats = root.GetComponent<PlayerStats>();
-        Body = root.transform.Find("Body").GetComponent<SpriteRenderer>();
+        Body = root.transform.Find("Body").GetComponent<Renderer>();
         SpellIcon = root.GetComponentInChildren<Canvas>(true).GetComponentInChildren<SpriteRenderer>(true);
         Fire = root.GetComponentInChildren<FireVisualizer>(true);
         TeleportBurst = root.transform.Find("TeleportBurst").GetComponent<ParticleSystem>();
@@ -168,7 +169,10 @@ public sealed class StandInLevel
         stats.equippedSpells.Add(SpellType.MAGIC_MISSILE);
         root.AddComponent<GameplayPlayerIdentity>().stats = stats;
 
-        Child("Body", root, Vector3.zero).AddComponent<SpriteRenderer>().sprite = MakeSprite("Wizard_Body", 24, 40, new Vector2(0.5f, 0f));
+        // The body: a skinned model in 3D, a sprite in 2D.
+        var model = Child("Body", root, Vector3.zero);
+        if (body == WizardBody.Rigidbody2D) model.AddComponent<SpriteRenderer>().sprite = MakeSprite("Wizard_Body", 24, 40, new Vector2(0.5f, 0f));
+        else model.AddComponent<SkinnedMeshRenderer>().sharedMesh = new Mesh { name = "Wizard_Body", vertices = new[] { new Vector3(-0.3f, 0f, -0.3f), new Vector3(0.3f, 1.6f, 0.3f) } };
         var spells = Child("SpellsCanvas", root, new Vector3(0f, 2f, 0f));
         spells.AddComponent<RectTransform>();
         spells.AddComponent<Canvas>().renderMode = RenderMode.WorldSpace;

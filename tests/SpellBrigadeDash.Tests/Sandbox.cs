@@ -19,16 +19,18 @@ internal static class Sandbox
         "Unity.InputSystem", "BepInEx", "FMODUnity", "Assembly-CSharp",
     };
 
-    private sealed class Context : AssemblyLoadContext
+    // withoutFmod: FMODUnity is left to the default context, so the session has no FMOD of its own
+    // (the types there use the default UnityEngine: such a body uses no FMODUnity member typed with them).
+    private sealed class Context(bool withoutFmod) : AssemblyLoadContext
     {
         protected override Assembly? Load(AssemblyName name) =>
-            Own.Contains(name.Name!) ? LoadFromAssemblyPath(Path.Combine(AppContext.BaseDirectory, name.Name + ".dll")) : null;
+            Own.Contains(name.Name!) && !(withoutFmod && name.Name == "FMODUnity") ? LoadFromAssemblyPath(Path.Combine(AppContext.BaseDirectory, name.Name + ".dll")) : null;
     }
 
-    public static void Run(Action body)
+    public static void Run(Action body, bool withoutFmod = false)
     {
         var m = body.Method;
-        var asm = new Context().LoadFromAssemblyName(typeof(Sandbox).Assembly.GetName());
+        var asm = new Context(withoutFmod).LoadFromAssemblyName(typeof(Sandbox).Assembly.GetName());
         var type = asm.GetType(m.DeclaringType!.FullName!, throwOnError: true)!;
         var method = type.GetMethod(m.Name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance)!;
         object? target = m.IsStatic ? null
