@@ -34,17 +34,13 @@ public sealed class BlazeTicks
     public void Prune(float now)
     {
         _flames.RemoveAll(f => f.Until <= now);
-        var old = new List<long>();
+        // Dictionary allows Remove while it is enumerated (.NET Core 3.0 on).
         foreach (var kv in _lastHit)
         {
             if (now - kv.Value >= _tickSeconds)
             {
-                old.Add(kv.Key);
+                _lastHit.Remove(kv.Key);
             }
-        }
-        foreach (var id in old)
-        {
-            _lastHit.Remove(id);
         }
     }
 

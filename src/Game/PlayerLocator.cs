@@ -378,8 +378,7 @@ namespace SpellBrigadeDash.Game
         private static bool UnderSpells(Transform r, Transform root)
         {
             for (var t = r; t != null && t != root; t = t.parent)
-                if (t.name.Contains("spell", StringComparison.OrdinalIgnoreCase)
-                    && t.GetComponents<Component>().Any(c => c != null && Il2CppNames.ShortName(c) == "Canvas")) return true;
+                if (t.name.Contains("spell", StringComparison.OrdinalIgnoreCase) && UnityFind.Has<Canvas>(t.gameObject)) return true;
             return false;
         }
 

@@ -31,11 +31,11 @@ internal static partial class StatPanelRows
             // At most 40 rows, each with its place in the list.
             for (var i = 0; i < box.childCount && i < 40; i++)
             {
-                var child = box.GetChild(i);
-                var rt = child?.TryCast<RectTransform>();
+                var rt = box.GetChild(i).TryCast<RectTransform>();
                 if (rt == null) continue;
-                var dash = child.gameObject.name.StartsWith(RowPrefix, StringComparison.Ordinal);
-                note.Append($"\n    {i,2} {(dash ? "[DASH] " : "")}{child.gameObject.name} [{(child.gameObject.activeSelf ? "on" : "off")}] {Span(rt)}");
+                var go = rt.gameObject;
+                var dash = go.name.StartsWith(RowPrefix, StringComparison.Ordinal);
+                note.Append($"\n    {i,2} {(dash ? "[DASH] " : "")}{go.name} [{(go.activeSelf ? "on" : "off")}] {Span(rt)}");
             }
         }
         ModLog.Info(note.ToString());

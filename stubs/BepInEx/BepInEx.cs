@@ -13,14 +13,13 @@ namespace BepInEx
     {
         public string GUID { get; } = GUID;
         public string Name { get; } = Name;
-        public Version Version { get; } = System.Version.TryParse(Version, out var v) ? v : new Version(0, 0);
+        public string Version { get; } = Version;
     }
 
     public static class Paths
     {
         public static string BepInExRootPath { get; internal set; } = Path.Combine(AppContext.BaseDirectory, "BepInEx");
         public static string ConfigPath => Path.Combine(BepInExRootPath, "config");
-        public static string PluginPath => Path.Combine(BepInExRootPath, "plugins");
     }
 }
 
@@ -32,14 +31,13 @@ namespace BepInEx.Unity.IL2CPP
         {
             var meta = GetType().GetCustomAttribute<BepInPlugin>() ?? throw new InvalidOperationException($"{GetType()} has no [BepInPlugin]");
             Log = new ManualLogSource(meta.Name);
-            Config = new ConfigFile(Path.Combine(Paths.ConfigPath, meta.GUID + ".cfg"), false, meta);
+            Config = new ConfigFile(Path.Combine(Paths.ConfigPath, meta.GUID + ".cfg"), meta);
         }
 
         public ManualLogSource Log { get; }
         public ConfigFile Config { get; }
 
         public abstract void Load();
-        public virtual bool Unload() => false;
 
         /// <summary>Registers T and adds it to a new GameObject that survives scene loads.</summary>
         public T AddComponent<T>() where T : Component

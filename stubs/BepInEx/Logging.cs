@@ -2,15 +2,10 @@
 // console and to the loader's LogOutput.log.
 namespace BepInEx.Logging;
 
-[Flags]
-public enum LogLevel { None = 0, Fatal = 1, Error = 2, Warning = 4, Message = 8, Info = 16, Debug = 32, All = 63 }
-
 public class ManualLogSource(string sourceName)
 {
     private static StreamWriter _file;
     private static readonly object Lock = new();
-
-    public string SourceName { get; } = sourceName;
 
     /// <summary>Stand-in only: starts a fresh log file (the loader does this at start).</summary>
     public static void OpenLogFile(string path)
@@ -22,9 +17,9 @@ public class ManualLogSource(string sourceName)
         }
     }
 
-    public void Log(LogLevel level, object data)
+    private void Log(string level, object data)
     {
-        var line = $"[{level,-7}:{SourceName,10}] {data}";
+        var line = $"[{level,-7}:{sourceName,10}] {data}";
         lock (Lock)
         {
             Console.WriteLine(line);
@@ -32,10 +27,8 @@ public class ManualLogSource(string sourceName)
         }
     }
 
-    public void LogFatal(object data) => Log(LogLevel.Fatal, data);
-    public void LogError(object data) => Log(LogLevel.Error, data);
-    public void LogWarning(object data) => Log(LogLevel.Warning, data);
-    public void LogMessage(object data) => Log(LogLevel.Message, data);
-    public void LogInfo(object data) => Log(LogLevel.Info, data);
-    public void LogDebug(object data) => Log(LogLevel.Debug, data);
+    public void LogError(object data) => Log("Error", data);
+    public void LogWarning(object data) => Log("Warning", data);
+    public void LogInfo(object data) => Log("Info", data);
+    public void LogDebug(object data) => Log("Debug", data);
 }

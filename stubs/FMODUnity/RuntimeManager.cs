@@ -5,11 +5,6 @@ using UnityEngine;
 
 namespace FMODUnity
 {
-    public class EventNotFoundException : Exception
-    {
-        public EventNotFoundException(string path) : base("[FMOD] Event not found: " + path) { }
-    }
-
     public static class RuntimeManager
     {
         public static FMOD.Studio.System StudioSystem { get; } = new();
@@ -19,7 +14,7 @@ namespace FMODUnity
 
         public static void PlayOneShot(string path, Vector3 position = default)
         {
-            if (StudioSystem.Find(path) == null) throw new EventNotFoundException(path);
+            if (StudioSystem.Find(path) == null) throw new ArgumentException("[FMOD] Event not found: " + path);
             Played.Add((path, position));
         }
 
@@ -34,47 +29,27 @@ namespace FMODUnity
     }
 }
 
-namespace FMOD
-{
-    public enum RESULT { OK, ERR_EVENT_NOTFOUND }
-}
-
 namespace FMOD.Studio
 {
     public class System
     {
         internal readonly List<Bank> Banks = new();
 
-        internal EventDescription Find(string path)
-        {
-            foreach (var b in Banks)
-                foreach (var e in b.Events)
-                    if (e.Path == path) return e;
-            return null;
-        }
+        internal EventDescription Find(string path) => Banks.SelectMany(b => b.Events).FirstOrDefault(e => e.Path == path);
 
-        public RESULT getBankList(out Bank[] array) { array = Banks.ToArray(); return RESULT.OK; }
-
-        public RESULT getEvent(string path, out EventDescription description)
-        {
-            description = Find(path);
-            return description != null ? RESULT.OK : RESULT.ERR_EVENT_NOTFOUND;
-        }
+        public void getBankList(out Bank[] array) => array = Banks.ToArray();
     }
 
-    public class Bank
+    public class Bank(string path)
     {
-        internal readonly string Path;
+        internal readonly string Path = path;
         internal readonly List<EventDescription> Events = new();
-        internal Bank(string path) { Path = path; }
-        public RESULT getPath(out string path) { path = Path; return RESULT.OK; }
-        public RESULT getEventList(out EventDescription[] array) { array = Events.ToArray(); return RESULT.OK; }
+        public void getEventList(out EventDescription[] array) => array = Events.ToArray();
     }
 
-    public class EventDescription
+    public class EventDescription(string path)
     {
-        internal readonly string Path;
-        internal EventDescription(string path) { Path = path; }
-        public RESULT getPath(out string path) { path = Path; return RESULT.OK; }
+        internal readonly string Path = path;
+        public void getPath(out string path) => path = Path;
     }
 }

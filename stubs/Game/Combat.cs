@@ -6,16 +6,16 @@ using UnityEngine;
 public enum StatType
 {
     // Spell stats
-    DAMAGE, ELEMENT_SIZE, COOLDOWN, DURATION, PROJECTILE_SPEED,
+    DAMAGE, ELEMENT_SIZE,
     // Character stats
     Damage, Range, FireRate, LifeTime, DamageTickRate, Size, MovementSpeed, Speed, MaxHealth, Luck, XPGain,
     PickupRadius, CriticalChance, CriticalDamage, Armor, Dodge, HealthRegeneration, Gold, GoldGain, DropChance,
     HealOnDodge, HealOnLevelUp, XPGainOnDamageTaken, HealthPercentageOnRevive,
 }
 
-public enum SpellType { MAGIC_MISSILE, FIRE_TRAIL, FROST_NOVA, CHAIN_LIGHTNING }
+public enum SpellType { MAGIC_MISSILE, FIRE_TRAIL }
 
-public enum ElementType { None, Fire, Ice, Lightning, Arcane }
+public enum ElementType { Fire }
 
 public class Enemy : NetworkBehaviour
 {
@@ -29,7 +29,7 @@ public class Enemy : NetworkBehaviour
 
 public class EnemyHealthContainer : HealthContainer
 {
-    public bool IsBoss { get; set; }
+    public bool IsBoss { get; }
 }
 
 // Takes hits for an enemy: a hit lowers its health by the damage sent.
@@ -37,13 +37,10 @@ public class Hitbox : MonoBehaviour
 {
     public HealthContainer HealthContainer { get; set; }
     public Il2CppSystem.Collections.Generic.List<Collider> colliders = new();
-    public int hits;
 
     public void Hit(PlayerSpellDamageInfo info)
     {
-        if (info == null || HealthContainer == null || HealthContainer.CurrentHealth <= 0f) return;
-        hits++;
-        HealthContainer.CurrentHealth = Mathf.Max(0f, HealthContainer.CurrentHealth - Mathf.Max(0f, info.Damage));
+        if (HealthContainer != null) HealthContainer.Lower(info.Damage);
     }
 }
 
@@ -51,7 +48,7 @@ public class SpellStat : Il2CppSystem.Object
 {
     public SpellStat(StatType stat, float value) => (Stat, Value) = (stat, value);
     public StatType Stat { get; }
-    public float Value { get; set; }
+    public float Value { get; }
 }
 
 public class SpellConfiguration : ScriptableObject
@@ -63,25 +60,24 @@ public class SpellConfiguration : ScriptableObject
 public class FireEffectConfiguration : Il2CppSystem.Object
 {
     public int NumberOfBurns { get; set; } = 3;
-    public float SecondsBetweenBurns { get; set; } = 0.5f;
+    public float SecondsBetweenBurns { get; } = 0.5f;
     public float BurnDamageFactor { get; set; } = 0.2f;
 }
 
 public class ElementEffectConfiguration : ScriptableObject
 {
-    public FireEffectConfiguration FireEffectConfiguration { get; set; } = new();
-    public FireEffectConfiguration FireDoubleEffectConfiguration { get; set; } = new() { NumberOfBurns = 5, BurnDamageFactor = 0.3f };
+    public FireEffectConfiguration FireEffectConfiguration { get; } = new();
+    public FireEffectConfiguration FireDoubleEffectConfiguration { get; } = new() { NumberOfBurns = 5, BurnDamageFactor = 0.3f };
 }
 
 public class LavaZoneConfiguration : ScriptableObject
 {
-    public float TimeBetweenTicks { get; set; } = 0.5f;
-    public float BaseDamageForEnemy { get; set; } = 4f;
-    public float BaseDamageForPlayer { get; set; } = 2f;
-    public float DamageGrowthPerTick { get; set; } = 0.1f;
+    public float TimeBetweenTicks { get; } = 0.5f;
+    public float BaseDamageForEnemy { get; } = 4f;
+    public float BaseDamageForPlayer { get; } = 2f;
 
-    // Lava burns hotter the longer an enemy stands in it.
-    public float GetEnemyDamageForEnemy(int tick) => BaseDamageForEnemy * (1f + DamageGrowthPerTick * Mathf.Max(0, tick - 1));
+    // Lava burns hotter the longer an enemy stands in it: +10% a tick.
+    public float GetEnemyDamageForEnemy(int tick) => BaseDamageForEnemy * (1f + 0.1f * Mathf.Max(0, tick - 1));
 }
 
 public class MeteorDamageArea : MonoBehaviour

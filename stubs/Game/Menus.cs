@@ -1,5 +1,5 @@
 // Stand-in for the game's menus: the stats list (StatPanel_Player and its PlayerStatEntry rows) and
-// the escape menu (PauseMenuManager: Escape opens and closes it, pausing the game while open).
+// the escape menu (PauseMenuManager, pausing the game while open).
 using Il2CppInterop.Runtime.InteropTypes.Arrays;
 using TMPro;
 using UnityEngine;
@@ -34,10 +34,4 @@ public class PauseMenuManager : MonoBehaviour
 
     public void Open() { menuPanel.SetActive(true); Time.timeScale = 0f; }
     public void Close() { menuPanel.SetActive(false); Time.timeScale = 1f; }
-
-    private void Update()
-    {
-        if (!Input.GetKeyDown(KeyCode.Escape)) return;
-        if (IsOpen) Close(); else Open();
-    }
 }

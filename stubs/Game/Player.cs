@@ -8,7 +8,6 @@ using UnityEngine.VFX;
 public class GameplayPlayer : NetworkBehaviour
 {
     public PlayerHealthContainer HealthContainer => GetComponent<PlayerHealthContainer>();
-    public PlayerMotor PlayerMotor => GetComponent<PlayerMotor>();
 }
 
 public class GameplayPlayerIdentity : NetworkBehaviour
@@ -28,7 +27,7 @@ public class HealthContainer : NetworkBehaviour
     public float MaxHealth { get; set; } = 100f;
     public float CurrentHealth { get; set; } = 100f;
 
-    protected void Lower(float amount) => CurrentHealth = Mathf.Max(0f, CurrentHealth - Mathf.Max(0f, amount));
+    internal void Lower(float amount) => CurrentHealth = Mathf.Max(0f, CurrentHealth - Mathf.Max(0f, amount));
 }
 
 public class PlayerHealthContainer : HealthContainer
@@ -60,7 +59,7 @@ public class PlayerStat : Il2CppSystem.Object
 
     public StatType StatType { get; }
     public StatCalculationType StatCalculationType { get; }
-    public float BaseValue { get; set; }
+    public float BaseValue { get; }
     public Il2CppSystem.Collections.Generic.List<float> modifiers = new();
 
     public float GetSumOfModifiers() { float s = 0f; foreach (var m in modifiers) s += m; return s; }
@@ -98,12 +97,10 @@ public class PlayerStats : NetworkBehaviour
 
 public class PlayerSpellDamageInfo : Il2CppSystem.Object
 {
-    public PlayerSpellDamageInfo(ulong ownerClientId, SpellType spellType) => (OwnerClientId, SpellType) = (ownerClientId, spellType);
-    public PlayerSpellDamageInfo(ulong ownerClientId, SpellType spellType, IPlayerStats stats) : this(ownerClientId, spellType) => Stats = stats;
+    // Who cast it, which spell and (for crits) the caster's stats: nothing here reads them.
+    public PlayerSpellDamageInfo(ulong ownerClientId, SpellType spellType) { }
+    public PlayerSpellDamageInfo(ulong ownerClientId, SpellType spellType, IPlayerStats stats) { }
 
-    public ulong OwnerClientId { get; }
-    public SpellType SpellType { get; }
-    public IPlayerStats Stats { get; }
     public float Damage { get; set; }
     public ElementType Element { get; set; }
 }
@@ -114,33 +111,19 @@ public enum FireTheme { Fire, FireDouble }
 public class FireVisualizer : MonoBehaviour
 {
     public GameObject effect;
-    public FireTheme theme;
     public bool burning;
 
     public void PlayEffect(FireTheme fireTheme)
     {
-        theme = fireTheme;
         burning = true;
-        if (effect == null) return;
-        effect.SetActive(true);
-        effect.GetComponent<VisualEffect>()?.Play();
+        if (effect != null) effect.SetActive(true);
     }
 
-    public void StopEffect()
-    {
-        burning = false;
-        if (effect != null) effect.GetComponent<VisualEffect>()?.Stop();
-    }
+    public void StopEffect() => burning = false;
 }
 
 namespace UnityEngine.VFX
 {
-    // Stand-in for the engine's VFX Graph component (only the stand-in level uses it).
-    public class VisualEffect : Behaviour
-    {
-        public bool playing;
-        public int playCount;
-        public void Play() { playing = true; playCount++; }
-        public void Stop() => playing = false;
-    }
+    // Stand-in for the engine's VFX Graph component: the mod finds the fire's effect object by it.
+    public class VisualEffect : Behaviour { }
 }

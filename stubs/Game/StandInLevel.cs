@@ -29,32 +29,24 @@ public sealed class StandInLevel
     public const int PlayerLayer = 8, EnemyLayer = 9, ObstacleLayer = 10;
     public const string DashEvent = "event:/Player/SFX_Player_Dash", FireCastEvent = "event:/Elements/Fire/SFX_Element_Fire_Cast";
 
-    public static StandInLevel Current { get; private set; }
-
     public Camera Camera;
     public GameplayPlayer Wizard, Remote;
     public PlayerHealthContainer Health;
     public PlayerMotor Motor;
     public PlayerStats Stats;
     public Renderer Body;
-    public SpriteRenderer SpellIcon;
     public FireVisualizer Fire;
     public ParticleSystem TeleportBurst, SpeedLines;
-    public GameObject Wall;
     public readonly List<Enemy> Enemies = new();
     public StoreManager Shop;
     public StoreItemDatabase Database;
-    public StringTable ShopTexts, StatTexts;
+    public StringTable ShopTexts;
     public StatPanel_Player StatsPanel;
     public PauseMenuManager PauseMenu;
-    public SpellConfiguration Trail;
-    public AudioClip[] Clips;
 
     // Assets (objects without a GameObject) outlive scene loads, as loaded assets do; EngineHost.Reset destroys them.
     private static StoreItemDatabase _database;
-    private static StringTable _shopTexts, _statTexts;
-    private static SpellConfiguration _trail;
-    private static AudioClip[] _clips;
+    private static StringTable _shopTexts;
     private static readonly Dictionary<string, Sprite> Sprites = new();
 
     public static StandInLevel Build(bool remote = false, WizardBody body = WizardBody.Rigidbody)
@@ -65,7 +57,7 @@ public sealed class StandInLevel
         LayerMask.SetLayerName(ObstacleLayer, "Obstacles");
         NavMesh.AddWalkableArea(-8f, -8f, 8f, 8f);
         if (_database == null) BuildAssets();
-        var level = Current = new StandInLevel { Database = _database, ShopTexts = _shopTexts, StatTexts = _statTexts, Trail = _trail, Clips = _clips };
+        var level = new StandInLevel { Database = _database, ShopTexts = _shopTexts };
 
         var cam = new GameObject("Main Camera") { tag = "MainCamera" };
         cam.transform.position = new Vector3(0f, 10f, -7f);
@@ -75,10 +67,10 @@ public sealed class StandInLevel
         level.BuildWizard(body);
         if (remote) level.Remote = level.MakeWizard("Wizard (Remote)", new Vector3(-4f, 0f, -3f), body, 1).GetComponent<GameplayPlayer>();
 
-        level.Wall = new GameObject("Wall") { layer = ObstacleLayer };
-        level.Wall.transform.position = new Vector3(2.5f, 1f, 0f);
-        level.Wall.AddComponent<BoxCollider>().size = new Vector3(1f, 2f, 8f);
-        level.Wall.AddComponent<BoxCollider2D>().size = new Vector2(1f, 8f);
+        var wall = new GameObject("Wall") { layer = ObstacleLayer };
+        wall.transform.position = new Vector3(2.5f, 1f, 0f);
+        wall.AddComponent<BoxCollider>().size = new Vector3(1f, 2f, 8f);
+        wall.AddComponent<BoxCollider2D>().size = new Vector2(1f, 8f);
 
         level.AddEnemy("Goblin", new Vector3(0f, 0f, 1.5f));
         level.AddEnemy("Goblin (1)", new Vector3(-2.5f, 0f, 1.5f));
@@ -95,7 +87,6 @@ public sealed class StandInLevel
     {
         EngineHost.LoadScene("MainMenu");
         new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
-        Current = null;
     }
 
     /// <summary>Makes every networked behaviour of a wizard owned by this client id (0 = this machine).</summary>
@@ -104,7 +95,7 @@ public sealed class StandInLevel
         foreach (var nb in wizard.GetComponentsInChildren<NetworkBehaviour>(true)) nb.OwnerClientId = clientId;
     }
 
-    public Enemy AddEnemy(string name, Vector3 at, float hp = 100f)
+    private void AddEnemy(string name, Vector3 at, float hp = 100f)
     {
         var go = new GameObject(name) { layer = EnemyLayer };
         go.transform.position = at;
@@ -118,18 +109,16 @@ public sealed class StandInLevel
         var enemy = go.AddComponent<Enemy>();
         enemy.hitbox = hitbox;
         Enemies.Add(enemy);
-        return enemy;
     }
 
     private void BuildWizard(WizardBody body)
     {
-        var root = MakeWizard("Wizard", Vector3.zero, body, NetworkBehaviour.LocalClientId);
+        var root = MakeWizard("Wizard", Vector3.zero, body, 0);
         Wizard = root.GetComponent<GameplayPlayer>();
         Health = Wizard.HealthContainer;
-        Motor = Wizard.PlayerMotor;
+        Motor = root.GetComponent<PlayerMotor>();
         Stats = root.GetComponent<PlayerStats>();
         Body = root.transform.Find("Body").GetComponent<Renderer>();
-        SpellIcon = root.GetComponentInChildren<Canvas>(true).GetComponentInChildren<SpriteRenderer>(true);
         Fire = root.GetComponentInChildren<FireVisualizer>(true);
         TeleportBurst = root.transform.Find("TeleportBurst").GetComponent<ParticleSystem>();
         SpeedLines = root.transform.Find("SpeedLines").GetComponent<ParticleSystem>();
@@ -194,7 +183,7 @@ public sealed class StandInLevel
 
     private static void BuildAssets()
     {
-        _statTexts = Table("PlayerStats", ("Stat_DAMAGE", "Damage"), ("Stat_ELEMENT_SIZE", "Spell Size"), ("Stat_MovementSpeed", "Speed"),
+        Table("PlayerStats", ("Stat_DAMAGE", "Damage"), ("Stat_ELEMENT_SIZE", "Spell Size"), ("Stat_MovementSpeed", "Speed"),
             ("Stat_Dodge", "Dodge"), ("Stat_MaxHealth", "Max HP"), ("Stat_Armor", "Armor"));
         _shopTexts = Table(StoreManager.TextTable,
             ("Card_Nimble_Title", "Nimble"), ("Card_Nimble_Desc", "+5 Dodge."),
@@ -203,13 +192,10 @@ public sealed class StandInLevel
             ("Card_Iron_Title", "Iron Robe"), ("Card_Iron_Desc", "+3 Armor."),
             ("Card_Lucky_Title", "Lucky Charm"), ("Card_Lucky_Desc", "+10 Luck."));
 
-        _trail = new SpellConfiguration { name = "Spell_Trail", SpellType = SpellType.FIRE_TRAIL };
-        _trail.Stats.Add(new SpellStat(StatType.DAMAGE, 10f));
-        _trail.Stats.Add(new SpellStat(StatType.ELEMENT_SIZE, 1f));
-        _trail.Stats.Add(new SpellStat(StatType.DURATION, 2f));
-        var missile = new SpellConfiguration { name = "Spell_MagicMissile", SpellType = SpellType.MAGIC_MISSILE };
-        missile.Stats.Add(new SpellStat(StatType.DAMAGE, 8f));
-        missile.Stats.Add(new SpellStat(StatType.COOLDOWN, 0.8f));
+        var trail = new SpellConfiguration { name = "Spell_Trail", SpellType = SpellType.FIRE_TRAIL };
+        trail.Stats.Add(new SpellStat(StatType.DAMAGE, 10f));
+        trail.Stats.Add(new SpellStat(StatType.ELEMENT_SIZE, 1f));
+        new SpellConfiguration { name = "Spell_MagicMissile", SpellType = SpellType.MAGIC_MISSILE }.Stats.Add(new SpellStat(StatType.DAMAGE, 8f));
         _ = new ElementEffectConfiguration { name = "ElementEffects" };
         _ = new LavaZoneConfiguration { name = "LavaZone" };
 
@@ -224,8 +210,8 @@ public sealed class StandInLevel
 
         FMODUnity.RuntimeManager.StandInLoadBank("bank:/Master", "event:/Ambience/Amb_Wind_Dash_Loop", FireCastEvent,
             "event:/Music/Music_Battle_Loop", DashEvent, "event:/Player/SFX_Player_Footstep", "event:/UI/SFX_UI_Click");
-        _clips = new[] { ("SFX_UI_Click", 0.1f), ("SFX_Player_Dash_Whoosh", 0.35f), ("SFX_Fire_Cast", 0.6f), ("Music_Battle_Loop", 90f) }
-            .Select(c => AudioClip.Create(c.Item1, (int)(c.Item2 * 44100), 1, 44100, false)).ToArray();
+        foreach (var (clip, seconds) in new[] { ("SFX_UI_Click", 0.1f), ("SFX_Player_Dash_Whoosh", 0.35f), ("SFX_Fire_Cast", 0.6f), ("Music_Battle_Loop", 90f) })
+            AudioClip.Create(clip, (int)(seconds * 44100), 1, 44100, false);
         foreach (var group in new[] { "Master", "SFX", "Music" }) _ = new AudioMixerGroup { name = group };
     }
 
@@ -251,12 +237,8 @@ public sealed class StandInLevel
         PauseMenu = canvas.gameObject.AddComponent<PauseMenuManager>();
         var panel = Ui<Image>("MenuPanel", canvas.transform, new Vector2(900f, 700f)).transform;
         PauseMenu.menuPanel = panel.gameObject;
-        Ui<TextMeshProUGUI>("Title", panel, new Vector2(400f, 60f)).text = "Paused";
-        foreach (var (button, label) in new[] { ("ResumeButton", "Resume"), ("QuitButton", "Quit to Menu") })
-            Ui<TextMeshProUGUI>("Label", Ui<Image>(button, panel, new Vector2(240f, 50f)).transform, new Vector2(220f, 40f)).text = label;
 
         StatsPanel = Ui<StatPanel_Player>("StatsPanel", panel, new Vector2(340f, 460f));
-        Ui<TextMeshProUGUI>("Header", StatsPanel.transform, new Vector2(320f, 40f)).text = "Stats";
         var list = Ui<VerticalLayoutGroup>("StatList", StatsPanel.transform, new Vector2(320f, 400f));
         (list.spacing, list.padding) = (6f, new RectOffset(8, 8, 8, 8));
         var rows = new List<PlayerStatEntry>();

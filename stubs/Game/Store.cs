@@ -8,7 +8,7 @@ using StoreList = Il2CppSystem.Collections.Generic.List<StoreItem>;
 
 public enum RarityType { Common, Rare, Epic, Legendary }
 
-public enum StoreType { LevelUp, Merchant }
+public enum StoreType { LevelUp }
 
 public class StoreItem : Il2CppSystem.Object
 {
@@ -32,7 +32,7 @@ public class CharacterImprovementItem : ImprovementItem
         this.statLimitForOffer = statLimitForOffer;
     }
 
-    public Sprite Icon { get; set; }
+    public Sprite Icon { get; }
     // Offered only while the wizard's stat is below this.
     public float statLimitForOffer;
 
@@ -78,8 +78,7 @@ public class StoreManager : NetworkSingleton<StoreManager>
     public StoreType CurrentStoreType { get; private set; }
     public GameObject shopPanel;
     public TextMeshProUGUI[] cardTitles = Array.Empty<TextMeshProUGUI>();
-    /// <summary>Stand-in only: the draw's dice (seed it for a repeatable shop).</summary>
-    public System.Random random = new(1);
+    private readonly System.Random _random = new(1);
 
     public bool IsShopPanelActive => shopPanel != null && shopPanel.activeSelf;
 
@@ -103,7 +102,7 @@ public class StoreManager : NetworkSingleton<StoreManager>
         foreach (var item in db.items) if (IsApplicable(item)) pool.Add(item);
         while (itemsCurrentlyInStore.Count < Math.Max(1, cardTitles.Length) && pool.Count > 0)
         {
-            var pick = pool[random.Next(pool.Count)];
+            var pick = pool[_random.Next(pool.Count)];
             itemsCurrentlyInStore.Add(pick);
             pool.RemoveAll(o => o == pick || CharacterImprovementBanRule.IsSame(o.TryCast<CharacterImprovementItem>(), pick.TryCast<CharacterImprovementItem>()));
         }

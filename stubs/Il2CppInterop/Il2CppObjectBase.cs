@@ -29,8 +29,8 @@ public abstract class Il2CppObjectBase
     /// <summary>A fresh address that no other object has.</summary>
     public static IntPtr NewPointer() => (IntPtr)Interlocked.Add(ref _nextPointer, 0x40);
 
-    /// <summary>Stand-in only: the live object behind a pointer, or null.</summary>
-    public static Il2CppObjectBase? StandInFind(IntPtr pointer) =>
+    // The live object behind a pointer, or null.
+    internal static Il2CppObjectBase? StandInFind(IntPtr pointer) =>
         Live.TryGetValue(pointer, out var w) && w.TryGetTarget(out var o) ? o : null;
 
     public IntPtr Pointer { get; }
@@ -40,7 +40,4 @@ public abstract class Il2CppObjectBase
     // Like the real runtime, a cast looks at the native object, so a wrapper made from another
     // object's pointer casts to that object's own type.
     public T? TryCast<T>() where T : Il2CppObjectBase => this as T ?? StandInFind(Pointer) as T;
-
-    public T Cast<T>() where T : Il2CppObjectBase =>
-        TryCast<T>() ?? throw new InvalidCastException($"{GetType().FullName} is not {typeof(T).FullName}");
 }

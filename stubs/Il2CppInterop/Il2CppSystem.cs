@@ -16,10 +16,6 @@ namespace Il2CppSystem
 
         /// <summary>Stand-in only: the managed type this Type stands for.</summary>
         public System.Type StandInType { get; }
-        public string Name => StandInType.Name;
-        public string Namespace => Il2CppInterop.Runtime.IL2CPP.NativeNamespace(StandInType);
-        public string FullName => Namespace.Length == 0 ? Name : Namespace + "." + Name;
-        public override string ToString() => FullName;
     }
 }
 
@@ -29,11 +25,8 @@ namespace Il2CppSystem.Collections.Generic
     {
         private readonly System.Collections.Generic.List<T> _items = new();
 
-        public List() { }
-        public List(IntPtr pointer) : base(pointer) { }
-
         public int Count => _items.Count;
-        public T this[int index] { get => _items[index]; set => _items[index] = value; }
+        public T this[int index] => _items[index];
         public void Add(T item) => _items.Add(item);
         public bool Remove(T item) => _items.Remove(item);
         public bool Contains(T item) => _items.Contains(item);
@@ -49,16 +42,13 @@ namespace Il2CppInterop.Runtime
     {
         private static readonly Dictionary<Type, Il2CppSystem.Type> Types = new();
 
-        public static Il2CppSystem.Type Of<T>() => From(typeof(T), true);
-        public static Il2CppSystem.Type Of<T>(bool throwOnFailure) => From(typeof(T), throwOnFailure);
-        public static Il2CppSystem.Type From(Type type) => From(type, true);
+        public static Il2CppSystem.Type Of<T>() => From(typeof(T));
 
-        public static Il2CppSystem.Type From(Type type, bool throwOnFailure)
+        public static Il2CppSystem.Type From(Type type)
         {
             if (type == null || !typeof(Il2CppObjectBase).IsAssignableFrom(type))
-                return throwOnFailure ? throw new ArgumentException($"{type?.FullName ?? "null"} is not an IL2CPP type") : null;
-            lock (Types)
-                return Types.TryGetValue(type, out var t) ? t : Types[type] = new Il2CppSystem.Type(type);
+                throw new ArgumentException($"{type?.FullName ?? "null"} is not an IL2CPP type");
+            lock (Types) return Types.TryGetValue(type, out var t) ? t : Types[type] = new Il2CppSystem.Type(type);
         }
     }
 }

@@ -8,21 +8,11 @@ using Il2CppInterop.Runtime.Runtime.VersionSpecific.MethodInfo;
 
 namespace Il2CppInterop.Runtime.Runtime
 {
-    [Flags]
-    public enum Il2CppMethodFlags : ushort
-    {
-        METHOD_ATTRIBUTE_STATIC = 0x0010,
-        METHOD_ATTRIBUTE_VIRTUAL = 0x0040,
-        METHOD_ATTRIBUTE_ABSTRACT = 0x0400,
-    }
-
     [StructLayout(LayoutKind.Sequential)]
     public struct Il2CppMethodInfo
     {
-        public IntPtr MethodPointer, VirtualMethodPointer, Name, Klass;
-        public uint Token;
-        public Il2CppMethodFlags Flags;
-        public ushort IFlags;
+        public IntPtr MethodPointer;
+        public ushort Flags;    // 0x0400: abstract
     }
 
     public static unsafe class UnityVersionHandler
@@ -31,10 +21,8 @@ namespace Il2CppInterop.Runtime.Runtime
 
         private sealed class NativeMethodInfo(Il2CppMethodInfo* info) : INativeMethodInfoStruct
         {
-            public IntPtr Pointer => (IntPtr)info;
-            public Il2CppMethodInfo* MethodInfoPointer => info;
             public ref IntPtr MethodPointer => ref info->MethodPointer;
-            public ref Il2CppMethodFlags Flags => ref info->Flags;
+            public ref ushort Flags => ref info->Flags;
         }
     }
 
@@ -44,41 +32,19 @@ namespace Il2CppInterop.Runtime.Runtime
         [DllImport("kernel32.dll")]
         private static extern byte RtlAddFunctionTable(uint* functionTable, uint entryCount, ulong baseAddress);
 
-        /// <summary>A method info over a fresh body of bodyBytes (0 or less: a leaf function, no unwind entry).</summary>
-        public static IntPtr MethodInfo(int bodyBytes = 64, bool isAbstract = false)
+        /// <summary>A method info over a fresh body of bodyBytes (nops, then ret) with its unwind entry.</summary>
+        public static IntPtr MethodInfo(int bodyBytes)
         {
             int n = Math.Max(bodyBytes, 16);
             var code = (byte*)NativeMemory.Alloc((nuint)n);
-            var body = new Span<byte>(code, n);
-            body.Fill(0x90);                                    // nop
-            body[^1] = 0xC3;                                    // ret
-            if (n >= 9)
-            {
-                new byte[] { 0x48, 0x83, 0xEC, 0x28 }.CopyTo(body);               // sub rsp, 28h
-                new byte[] { 0x48, 0x83, 0xC4, 0x28, 0xC3 }.CopyTo(body[^5..]);   // add rsp, 28h; ret
-            }
-            if (bodyBytes > 0)
-            {
-                // RUNTIME_FUNCTION { BeginAddress, EndAddress, UnwindData }, relative to the body.
-                var entry = (uint*)NativeMemory.AllocZeroed(12);
-                entry[1] = (uint)bodyBytes;
-                if (RtlAddFunctionTable(entry, 1, (ulong)code) == 0) throw new InvalidOperationException("RtlAddFunctionTable failed");
-            }
-            return Block((IntPtr)code, isAbstract ? Il2CppMethodFlags.METHOD_ATTRIBUTE_ABSTRACT : 0);
-        }
-
-        /// <summary>A second method info running the same code as otherInfo (merged bodies).</summary>
-        public static IntPtr SharedMethodInfo(IntPtr otherInfo)
-        {
-            var other = (Il2CppMethodInfo*)otherInfo;
-            return Block(other->MethodPointer, other->Flags);
-        }
-
-        private static IntPtr Block(IntPtr code, Il2CppMethodFlags flags)
-        {
+            new Span<byte>(code, n - 1).Fill(0x90);
+            code[n - 1] = 0xC3;
+            // RUNTIME_FUNCTION { BeginAddress, EndAddress, UnwindData }, relative to the body.
+            var entry = (uint*)NativeMemory.AllocZeroed(12);
+            entry[1] = (uint)bodyBytes;
+            if (RtlAddFunctionTable(entry, 1, (ulong)code) == 0) throw new InvalidOperationException("RtlAddFunctionTable failed");
             var info = (Il2CppMethodInfo*)NativeMemory.AllocZeroed((nuint)sizeof(Il2CppMethodInfo));
-            info->MethodPointer = info->VirtualMethodPointer = code;
-            info->Flags = flags;
+            info->MethodPointer = (IntPtr)code;
             return (IntPtr)info;
         }
     }
@@ -88,10 +54,8 @@ namespace Il2CppInterop.Runtime.Runtime.VersionSpecific.MethodInfo
 {
     public unsafe interface INativeMethodInfoStruct
     {
-        IntPtr Pointer { get; }
-        Il2CppMethodInfo* MethodInfoPointer { get; }
         ref IntPtr MethodPointer { get; }
-        ref Il2CppMethodFlags Flags { get; }
+        ref ushort Flags { get; }
     }
 }
 
@@ -99,19 +63,10 @@ namespace Il2CppInterop.Common
 {
     public static class Il2CppInteropUtils
     {
-        /// <summary>The static NativeMethodInfoPtr_&lt;Name&gt;_ field of the method's type; among
-        /// overloads the one whose name lists the parameter types, else the shortest; null when none.</summary>
-        public static FieldInfo? GetIl2CppMethodInfoPointerFieldForGeneratedMethod(MethodBase method)
-        {
-            var prefix = "NativeMethodInfoPtr_" + method.Name + "_";
-            var fields = method.DeclaringType?.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
-                .Where(f => f.FieldType == typeof(IntPtr) && f.Name.StartsWith(prefix, StringComparison.Ordinal))
-                .OrderBy(f => f.Name.Length).ToList();
-            if (fields == null || fields.Count == 0) return null;
-            var pars = method.GetParameters();
-            if (pars.Length == 0) return fields[0];
-            var sig = "_" + string.Join("_", pars.Select(p => p.ParameterType.Name.TrimEnd('&'))) + "_";
-            return fields.FirstOrDefault(f => f.Name[(prefix.Length - 1)..].Contains(sig, StringComparison.Ordinal)) ?? fields[0];
-        }
+        /// <summary>The static NativeMethodInfoPtr_&lt;Name&gt;_ field of the method's type (the stand-in
+        /// game has no overloads to tell apart by the name's parameter types); null when none.</summary>
+        public static FieldInfo? GetIl2CppMethodInfoPointerFieldForGeneratedMethod(MethodBase method) =>
+            method.DeclaringType?.GetFields(BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+                .FirstOrDefault(f => f.Name.StartsWith("NativeMethodInfoPtr_" + method.Name + "_", StringComparison.Ordinal));
     }
 }

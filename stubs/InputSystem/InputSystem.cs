@@ -5,24 +5,22 @@ using UnityEngine.InputSystem.Controls;
 
 namespace UnityEngine.InputSystem
 {
-    public enum InputActionType { Value, Button, PassThrough }
+    public enum InputActionType { Button = 1 }
 
     public class InputControl : Il2CppObjectBase
     {
         internal InputControl(string name) => this.name = name;
         public string name { get; }
-        public InputDevice device { get; internal set; }
     }
 
     public abstract class InputDevice : InputControl
     {
         private readonly Dictionary<string, InputControl> _children = new(StringComparer.OrdinalIgnoreCase);
 
-        protected InputDevice(string name) : base(name) => device = this;
+        protected InputDevice(string name) : base(name) { }
 
         internal T Add<T>(T control, params string[] aliases) where T : InputControl
         {
-            control.device = this;
             foreach (var n in aliases.Prepend(control.name)) _children[n] = control;
             return control;
         }
@@ -73,7 +71,6 @@ namespace UnityEngine.InputSystem
         public KeyControl downArrowKey => (KeyControl)Button("downArrow");
         public KeyControl leftArrowKey => (KeyControl)Button("leftArrow");
         public KeyControl rightArrowKey => (KeyControl)Button("rightArrow");
-        public KeyControl spaceKey => (KeyControl)Button("space");
     }
 
     public class Gamepad : InputDevice
@@ -97,7 +94,6 @@ namespace UnityEngine.InputSystem
         }
 
         public StickControl leftStick { get; }
-        public ButtonControl leftShoulder => Button("leftShoulder");
     }
 
     public class Mouse : InputDevice
@@ -146,48 +142,25 @@ namespace UnityEngine.InputSystem
     public class InputAction
     {
         private readonly ButtonControl _button;
+        private bool _enabled;
 
         // The binding is resolved at once (the devices never change here): a path that names no button
         // leaves the action bound to nothing, so it never triggers; a malformed path throws.
-        public InputAction(string name = null, InputActionType type = default, string binding = null,
-            string interactions = null, string processors = null, string expectedControlType = null)
+        public InputAction(string name = null, InputActionType type = default, string binding = null)
         {
-            this.name = name;
-            this.type = type;
-            Binding = binding;
             if (!string.IsNullOrEmpty(binding)) _button = InputSystem.FindControl(binding) as ButtonControl;
         }
 
-        internal string Binding { get; }
-
-        public string name { get; }
-        public InputActionType type { get; }
-        public bool enabled { get; private set; }
-        public void Enable() => enabled = true;
-
-        public bool triggered => WasPressedThisFrame();
-        public bool WasPressedThisFrame() => enabled && _button is { wasPressedThisFrame: true };
+        public void Enable() => _enabled = true;
+        public bool triggered => _enabled && _button is { wasPressedThisFrame: true };
     }
 
-    // A saved set of actions; ToJson writes them in the Input System's asset layout.
+    // A saved set of action maps; ToJson writes it in the Input System's asset layout. Nothing in the
+    // stand-in gives an asset maps, so it writes none.
     public class InputActionAsset : ScriptableObject
     {
-        readonly List<(string Map, InputAction Action)> _actions = new();
-
-        /// <summary>Stand-in only: adds an action to one of this asset's maps.</summary>
-        public void StandInAdd(string map, InputAction action) => _actions.Add((map, action));
-
-        public string ToJson() => System.Text.Json.JsonSerializer.Serialize(new
-        {
-            name,
-            maps = _actions.GroupBy(a => a.Map).Select(g => new
-            {
-                name = g.Key,
-                actions = g.Select(a => new { a.Action.name, type = a.Action.type.ToString() }),
-                bindings = g.Where(a => a.Action.Binding != null).Select(a => new { path = a.Action.Binding, action = a.Action.name }),
-            }),
-            controlSchemes = Array.Empty<object>(),
-        }, new System.Text.Json.JsonSerializerOptions { WriteIndented = true, Encoder = System.Text.Encodings.Web.JavaScriptEncoder.UnsafeRelaxedJsonEscaping });
+        public string ToJson() => System.Text.Json.JsonSerializer.Serialize(new { name, maps = Array.Empty<object>(), controlSchemes = Array.Empty<object>() },
+            new System.Text.Json.JsonSerializerOptions { WriteIndented = true });
     }
 }
 
@@ -208,15 +181,9 @@ namespace UnityEngine.InputSystem.Controls
         internal KeyControl(string name, params KeyCode[] keys) : base(name, keys) { }
     }
 
-    public class Vector2Control : InputControl
-    {
-        internal Vector2Control(string name) : base(name) { }
-        public virtual Vector2 ReadValue() => Vector2.zero;
-    }
-
-    public class StickControl : Vector2Control
+    public class StickControl : InputControl
     {
         internal StickControl(string name) : base(name) { }
-        public override Vector2 ReadValue() => EngineHost.Stick;
+        public Vector2 ReadValue() => EngineHost.Stick;
     }
 }

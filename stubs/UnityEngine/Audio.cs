@@ -23,7 +23,6 @@ namespace UnityEngine
         /// <summary>Stand-in only: every PlayOneShot this source played, in order.</summary>
         public List<(AudioClip Clip, float VolumeScale)> StandInPlayed { get; } = new();
 
-        public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1f);
         public void PlayOneShot(AudioClip clip, float volumeScale)
         {
             if (clip == null) { Debug.LogWarning("PlayOneShot was called with a null AudioClip."); return; }

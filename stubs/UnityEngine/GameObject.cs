@@ -1,39 +1,31 @@
 // Stand-in for UnityEngine.GameObject, Component, Behaviour and MonoBehaviour: components on a
 // GameObject, active state, and Unity's messages (Awake/OnEnable/Start/OnDisable/OnDestroy) by reflection.
 using System.Reflection;
-using UnityEngine.SceneManagement;
 
 namespace UnityEngine;
 
 public sealed class GameObject : Object
 {
     internal readonly List<Component> components = new();
-    internal int sceneHandle = SceneManager.activeHandle;
     internal static int building; // > 0 while Instantiate builds a copy: no messages yet
+    internal bool dontDestroyOnLoad;
     bool _active = true;
 
-    public GameObject() : this("New Game Object") { }
     public GameObject(string name) { this.name = name; AddComponent(typeof(Transform)); }
-    public GameObject(string name, params Type[] components) : this(name) { foreach (var t in components) AddComponent(t); }
 
-    public GameObject gameObject => this;
     public Transform transform => (Transform)components[0];
     public int layer { get; set; }
     public string tag { get; set; } = "Untagged";
-    public bool CompareTag(string t) => tag == t;
-    public Scene scene => SceneManager.ByHandle(sceneHandle);
     public bool activeSelf => _active;
     public bool activeInHierarchy => !destroyed && _active && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
     public void SetActive(bool value) { if (_active == value) return; _active = value; Refresh(); }
 
     // Builds a component as contract 5 says: parameterless constructor, else the only (IntPtr) one.
     public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
-    public Component AddComponent(Il2CppSystem.Type type) => AddComponent(type.StandInType);
     public Component AddComponent(Type type)
     {
         if (!typeof(Component).IsAssignableFrom(type) || type.IsAbstract) throw new ArgumentException($"AddComponent: {type} is not a component");
-        if (type == typeof(Transform) && components.Count > 0) return null;
-        if (typeof(Transform).IsAssignableFrom(type) && components.Count > 0 && components[0].GetType() == type) return null;
+        if (typeof(Transform).IsAssignableFrom(type) && components.Count > 0 && (type == typeof(Transform) || components[0].GetType() == type)) return null;
         const BindingFlags all = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
         var c = type.GetConstructor(all, Type.EmptyTypes) is { } ctor
             ? (Component)ctor.Invoke(null)
@@ -52,20 +44,9 @@ public sealed class GameObject : Object
     }
 
     public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
-    public Component GetComponent(Type type) => components.FirstOrDefault(type.IsInstanceOfType);
-    public Component GetComponent(Il2CppSystem.Type type) => GetComponent(type.StandInType);
-    public Component GetComponent(string type) => components.FirstOrDefault(c => c.GetType().Name == type);
-    public bool TryGetComponent<T>(out T component) => (component = GetComponent<T>()) != null;
     public T[] GetComponents<T>() => components.OfType<T>().ToArray();
-    public Component[] GetComponents(Type type) => components.Where(type.IsInstanceOfType).ToArray();
-    public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
     public T GetComponentInChildren<T>(bool includeInactive) => InChildren(includeInactive).OfType<T>().FirstOrDefault();
-    public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
     public T[] GetComponentsInChildren<T>(bool includeInactive) => InChildren(includeInactive).OfType<T>().ToArray();
-    public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) => InChildren(includeInactive).Where(type.IsInstanceOfType).ToArray();
-    public T GetComponentInParent<T>() => GetComponentInParent<T>(false);
-    public T GetComponentInParent<T>(bool includeInactive) => InParents(includeInactive).OfType<T>().FirstOrDefault();
-    public T[] GetComponentsInParent<T>(bool includeInactive = false) => InParents(includeInactive).OfType<T>().ToArray();
 
     IEnumerable<Component> InChildren(bool includeInactive)
     {
@@ -75,27 +56,8 @@ public sealed class GameObject : Object
             foreach (var c in ch.gameObject.InChildren(includeInactive)) yield return c;
     }
 
-    IEnumerable<Component> InParents(bool includeInactive)
-    {
-        for (var t = transform; t != null; t = t.parent)
-            if (includeInactive || t.gameObject.activeInHierarchy)
-                foreach (var c in t.gameObject.components.ToArray()) yield return c;
-    }
-
-    // The first active GameObject with this name, or at this path ("Root/Child").
-    public static GameObject Find(string name)
-    {
-        if (name.Contains('/'))
-        {
-            var parts = name.TrimStart('/').Split('/', 2);
-            foreach (var r in Roots())
-                if (r.name == parts[0] && r.transform.Find(parts[1]) is { } t && t.gameObject.activeInHierarchy) return t.gameObject;
-            return null;
-        }
-        return Live.OfType<GameObject>().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
-    }
-    public static GameObject FindWithTag(string tag) => FindGameObjectsWithTag(tag).FirstOrDefault();
-    public static GameObject[] FindGameObjectsWithTag(string tag) => Live.OfType<GameObject>().Where(g => g.tag == tag && g.activeInHierarchy).ToArray();
+    // The first active GameObject with this name.
+    public static GameObject Find(string name) => Live.OfType<GameObject>().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
     internal static IEnumerable<GameObject> Roots() => Live.OfType<GameObject>().Where(g => !g.destroyed && g.transform.parent == null).ToArray();
 
     internal bool dying;
@@ -132,8 +94,6 @@ public sealed class GameObject : Object
         }
         finally { building--; }
     }
-
-    internal void Awaken() => Refresh();
 }
 
 public class Component : Object
@@ -145,22 +105,11 @@ public class Component : Object
     public GameObject gameObject => go;
     public Transform transform => go?.transform;
     public override string name { get => go != null ? go.name : base.name; set { if (go != null) go.name = value; else base.name = value; } }
-    public string tag { get => go.tag; set => go.tag = value; }
-    public bool CompareTag(string t) => go.tag == t;
     public T GetComponent<T>() => go.GetComponent<T>();
-    public Component GetComponent(Type type) => go.GetComponent(type);
-    public Component GetComponent(Il2CppSystem.Type type) => go.GetComponent(type);
-    public bool TryGetComponent<T>(out T component) => go.TryGetComponent(out component);
-    public T[] GetComponents<T>() => go.GetComponents<T>();
-    public Component[] GetComponents(Type type) => go.GetComponents(type);
     public T GetComponentInChildren<T>() => go.GetComponentInChildren<T>(false);
     public T GetComponentInChildren<T>(bool includeInactive) => go.GetComponentInChildren<T>(includeInactive);
     public T[] GetComponentsInChildren<T>() => go.GetComponentsInChildren<T>(false);
     public T[] GetComponentsInChildren<T>(bool includeInactive) => go.GetComponentsInChildren<T>(includeInactive);
-    public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) => go.GetComponentsInChildren(type, includeInactive);
-    public T GetComponentInParent<T>() => go.GetComponentInParent<T>(false);
-    public T GetComponentInParent<T>(bool includeInactive) => go.GetComponentInParent<T>(includeInactive);
-    public T[] GetComponentsInParent<T>(bool includeInactive = false) => go.GetComponentsInParent<T>(includeInactive);
 
     internal override void DestroyNow()
     {

@@ -28,7 +28,17 @@ public static class Input
     public static bool GetKey(KeyCode key) => EngineHost.IsDown(key);
     public static bool GetKeyDown(KeyCode key) => EngineHost.WentDown(key);
 
-    // Like Unity, an axis that the Input Manager doesn't define throws.
-    public static float GetAxisRaw(string axisName) => EngineHost.AxisValue(axisName)
-        ?? throw new ArgumentException($"Input Axis {axisName} is not setup.");
+    // Unity's default axes (the key pair or the stick, whichever is pushed further); like Unity, another name throws.
+    public static float GetAxisRaw(string axisName) => axisName switch
+    {
+        "Horizontal" => Axis(KeyCode.D, KeyCode.RightArrow, KeyCode.A, KeyCode.LeftArrow, EngineHost.Stick.x),
+        "Vertical" => Axis(KeyCode.W, KeyCode.UpArrow, KeyCode.S, KeyCode.DownArrow, EngineHost.Stick.y),
+        _ => throw new ArgumentException($"Input Axis {axisName} is not setup."),
+    };
+
+    static float Axis(KeyCode p1, KeyCode p2, KeyCode n1, KeyCode n2, float stick)
+    {
+        var k = (GetKey(p1) || GetKey(p2) ? 1f : 0f) - (GetKey(n1) || GetKey(n2) ? 1f : 0f);
+        return Math.Abs(k) >= Math.Abs(stick) ? k : stick;
+    }
 }

@@ -1,8 +1,7 @@
 // Stand-in for Unity's Localization package: string tables per locale (sharing one key set per
-// collection), the selected locale, string lookup and LocalizeStringEvent, which rewrites its text when
-// enabled and whenever the selected locale changes.
+// collection), string lookup in the selected locale (English here; nothing changes it) and
+// LocalizeStringEvent, which writes its text when enabled or given a new string.
 using TMPro;
-using UnityEngine.Events;
 using UnityEngine.Localization.Settings;
 using UnityEngine.Localization.Tables;
 
@@ -12,21 +11,13 @@ namespace UnityEngine.Localization
     {
         public LocaleIdentifier(string code) => Code = code;
         public string Code { get; }
-        public override string ToString() => Code;
-    }
-
-    public class Locale
-    {
-        public LocaleIdentifier Identifier { get; private set; }
-        public static Locale CreateLocale(string code) => new() { Identifier = new LocaleIdentifier(code) };
     }
 
     public class LocalizedString
     {
-        public LocalizedString(string table, string entry) => (TableReference, TableEntryReference) = (table, entry);
-        public string TableReference { get; set; }
-        public string TableEntryReference { get; set; }
-        public string GetLocalizedString() => LocalizationSettings.StringDatabase.GetLocalizedString(TableReference, TableEntryReference);
+        readonly string _table, _entry;
+        public LocalizedString(string table, string entry) => (_table, _entry) = (table, entry);
+        public string GetLocalizedString() => LocalizationSettings.StringDatabase.GetLocalizedString(_table, _entry);
     }
 }
 
@@ -34,9 +25,6 @@ namespace UnityEngine.Localization.Settings
 {
     public static class LocalizationSettings
     {
-        static Locale _selected = Locale.CreateLocale("en");
-        public static event Action<Locale> SelectedLocaleChanged;
-        public static Locale SelectedLocale { get => _selected; set { _selected = value; SelectedLocaleChanged?.Invoke(value); } }
         public static LocalizedStringDatabase StringDatabase { get; } = new();
     }
 
@@ -46,7 +34,7 @@ namespace UnityEngine.Localization.Settings
         public string GetLocalizedString(string table, string entry)
         {
             var tables = Resources.FindObjectsOfTypeAll<StringTable>().Where(t => t.TableCollectionName == table).ToList();
-            var t = tables.FirstOrDefault(t => t.LocaleIdentifier.Code == LocalizationSettings.SelectedLocale?.Identifier.Code) ?? tables.FirstOrDefault();
+            var t = tables.FirstOrDefault(t => t.LocaleIdentifier.Code == "en") ?? tables.FirstOrDefault();
             return t?.GetEntry(entry)?.GetLocalizedString() ?? entry;
         }
     }
@@ -63,8 +51,7 @@ namespace UnityEngine.Localization.Tables
 
     public class StringTableEntry
     {
-        internal StringTableEntry(string key, string value) => (Key, Value) = (key, value);
-        public string Key { get; }
+        internal StringTableEntry(string value) => Value = value;
         public string Value { get; set; }
         public string GetLocalizedString() => Value;
     }
@@ -83,7 +70,7 @@ namespace UnityEngine.Localization.Tables
         {
             SharedData?.Keys.Add(key);
             if (_entries.TryGetValue(key, out var e)) e.Value = localized;
-            else _entries[key] = e = new StringTableEntry(key, localized);
+            else _entries[key] = e = new StringTableEntry(localized);
             return e;
         }
 
@@ -104,22 +91,11 @@ namespace UnityEngine.Localization.Components
     {
         LocalizedString _ref;
 
-        public LocalizedString StringReference { get => _ref; set { _ref = value; if (isActiveAndEnabled) RefreshString(); } }
-        public UnityEvent<string> OnUpdateString { get; } = new();
+        public LocalizedString StringReference { set { _ref = value; if (isActiveAndEnabled) OnEnable(); } }
         /// <summary>Stand-in only: the text this event writes (what a scene's persistent OnUpdateString
         /// listener does; kept as a field so a copied object writes its own copy's text).</summary>
         public TMP_Text StandInText;
 
-        public void RefreshString()
-        {
-            if (_ref == null) return;
-            var s = _ref.GetLocalizedString();
-            if (StandInText != null) StandInText.text = s;
-            OnUpdateString.Invoke(s);
-        }
-
-        void OnEnable() { LocalizationSettings.SelectedLocaleChanged += Changed; RefreshString(); }
-        void OnDisable() => LocalizationSettings.SelectedLocaleChanged -= Changed;
-        void Changed(Locale _) => RefreshString();
+        void OnEnable() { if (_ref != null && StandInText != null) StandInText.text = _ref.GetLocalizedString(); }
     }
 }

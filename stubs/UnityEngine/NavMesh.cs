@@ -1,15 +1,12 @@
 // Stand-in for Unity's navigation mesh queries (UnityEngine.AI.NavMesh, NavMeshHit). The walkable area is a set of
 // axis-aligned rectangles on the XZ plane, each at a height; all of it is area 0 ("Walkable", mask bit 1).
-// Stand-in only: NavMesh.AddWalkableArea(float minX, float minZ, float maxX, float maxZ, float y = 0f);
-// EngineHost.Reset clears it. Raycast works on the XZ plane (heights between rectangles are not checked).
+// Stand-in only: NavMesh.AddWalkableArea(float minX, float minZ, float maxX, float maxZ, float y = 0f).
+// Raycast works on the XZ plane (heights between rectangles are not checked).
 namespace UnityEngine.AI;
 
 public struct NavMeshHit
 {
-    public Vector3 position { get; set; }
-    public Vector3 normal { get; set; }
-    public float distance { get; set; }
-    public bool hit { get; set; }
+    public Vector3 position { get; internal set; }
 }
 
 public static class NavMesh
@@ -20,27 +17,26 @@ public static class NavMesh
     /// <summary>Stand-in only: adds a walkable rectangle at height y.</summary>
     public static void AddWalkableArea(float minX, float minZ, float maxX, float maxZ, float y = 0f) =>
         _areas.Add((Math.Min(minX, maxX), Math.Min(minZ, maxZ), Math.Max(minX, maxX), Math.Max(minZ, maxZ), y));
-    internal static void Clear() => _areas.Clear();
 
     // The nearest walkable point within maxDistance.
     public static bool SamplePosition(Vector3 sourcePosition, out NavMeshHit hit, float maxDistance, int areaMask)
     {
         hit = default;
-        if ((areaMask & 1) == 0) return false;
-        foreach (var a in _areas)
-        {
-            var p = new Vector3(Math.Clamp(sourcePosition.x, a.x0, a.x1), a.y, Math.Clamp(sourcePosition.z, a.z0, a.z1));
-            float d = Vector3.Distance(p, sourcePosition);
-            if (d <= maxDistance && (!hit.hit || d < hit.distance)) hit = new NavMeshHit { position = p, normal = Vector3.up, distance = d, hit = true };
-        }
-        return hit.hit;
+        float best = float.MaxValue;
+        if ((areaMask & 1) != 0)
+            foreach (var a in _areas)
+            {
+                var p = new Vector3(Math.Clamp(sourcePosition.x, a.x0, a.x1), a.y, Math.Clamp(sourcePosition.z, a.z0, a.z1));
+                float d = Vector3.Distance(p, sourcePosition);
+                if (d <= maxDistance && d < best) (best, hit.position) = (d, p);
+            }
+        return best < float.MaxValue;
     }
 
     // True when the segment leaves the walkable area; hit.position is where it leaves (the source when it starts off it).
     public static bool Raycast(Vector3 sourcePosition, Vector3 targetPosition, out NavMeshHit hit, int areaMask)
     {
         float dx = targetPosition.x - sourcePosition.x, dz = targetPosition.z - sourcePosition.z, t = 0f;
-        var normal = Vector3.zero;
         for (bool grew = (areaMask & 1) != 0; grew && t < 1f;)
         {
             grew = false;   // extend t through every rectangle that holds the segment at t
@@ -50,12 +46,9 @@ public static class NavMesh
                 if (!Clip(sourcePosition.x, dx, a.x0, a.x1, ref t0, ref t1) || !Clip(sourcePosition.z, dz, a.z0, a.z1, ref t0, ref t1)) continue;
                 if (t0 > t + 1e-4f || t1 <= t + 1e-6f) continue;
                 t = t1; grew = true;
-                var x = sourcePosition.x + dx * t; var z = sourcePosition.z + dz * t;   // the side it leaves by
-                normal = Math.Abs(x - a.x1) < 1e-4f ? Vector3.left : Math.Abs(x - a.x0) < 1e-4f ? Vector3.right : Math.Abs(z - a.z1) < 1e-4f ? Vector3.back : Vector3.forward;
             }
         }
-        var at = Vector3.LerpUnclamped(sourcePosition, targetPosition, Math.Min(t, 1f));
-        hit = new NavMeshHit { position = at, normal = t < 1f ? normal : Vector3.zero, distance = Vector3.Distance(sourcePosition, at), hit = t < 1f };
+        hit = new NavMeshHit { position = Vector3.LerpUnclamped(sourcePosition, targetPosition, Math.Min(t, 1f)) };
         return t < 1f;
     }
 

@@ -1,78 +1,54 @@
 // Stand-in for Unity's 3-D physics queries: LayerMask (layer names), the layer collision matrix, Physics.Raycast /
 // SphereCast / SphereCastAll, RaycastHit, QueryTriggerInteraction. No simulation: the casts sweep a point or sphere
 // against the shapes of active, enabled colliders. Every collider is an axis-aligned box (world position and
-// lossyScale, ROTATION IGNORED) possibly rounded by a radius (spheres, capsules). Stand-in only:
-// LayerMask.SetLayerName(int layer, string name); EngineHost.Reset restores the built-in names and the matrix.
+// lossyScale, ROTATION IGNORED) possibly rounded by a radius (capsules); none is a trigger, so
+// QueryTriggerInteraction changes nothing. Stand-in only: LayerMask.SetLayerName(int layer, string name).
 namespace UnityEngine;
 
 public struct LayerMask
 {
     static readonly string[] _names = new string[32];
-    static LayerMask() => ResetNames();
-    public int value { get; set; }
-    public static implicit operator int(LayerMask m) => m.value;
-    public static implicit operator LayerMask(int v) => new() { value = v };
+    static LayerMask() => (_names[0], _names[1], _names[2], _names[4], _names[5]) = ("Default", "TransparentFX", "Ignore Raycast", "Water", "UI");
     public static string LayerToName(int layer) => layer is >= 0 and < 32 ? _names[layer] ?? "" : "";
     public static int NameToLayer(string layerName) => string.IsNullOrEmpty(layerName) ? -1 : Array.IndexOf(_names, layerName);
-    public static int GetMask(params string[] layerNames)
-    {
-        int m = 0;
-        foreach (var n in layerNames) { int l = NameToLayer(n); if (l >= 0) m |= 1 << l; }
-        return m;
-    }
     /// <summary>Stand-in only: names a layer (null or "" unnames it).</summary>
     public static void SetLayerName(int layer, string name) => _names[layer] = name;
-    internal static void ResetNames()
-    {
-        Array.Clear(_names);
-        (_names[0], _names[1], _names[2], _names[4], _names[5]) = ("Default", "TransparentFX", "Ignore Raycast", "Water", "UI");
-    }
 }
 
-public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
+public enum QueryTriggerInteraction { Ignore = 1 }
 
 public struct RaycastHit
 {
-    public float distance { get; set; }
-    public Vector3 point { get; set; }
-    public Vector3 normal { get; set; }
+    public float distance { get; internal set; }
     public Collider collider { get; internal set; }
-    public Transform transform => collider?.transform;
 }
 
 public static class Physics
 {
-    public const int IgnoreRaycastLayer = 1 << 2, DefaultRaycastLayers = ~IgnoreRaycastLayer, AllLayers = ~0;
-    static readonly int[] _ignore = new int[32];   // bit b of _ignore[a]: layers a and b don't collide
-
-    public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true) => SetPair(_ignore, layer1, layer2, ignore);
+    // The layer collision matrix (bit b of _ignore[a]: layers a and b don't collide). It stays Unity's
+    // default, every pair colliding: the stand-in has no call that changes it.
+    static readonly int[] _ignore = new int[32];
     public static bool GetIgnoreLayerCollision(int layer1, int layer2) => (_ignore[layer1] >> layer2 & 1) != 0;
-    internal static void SetPair(int[] m, int a, int b, bool on)
-    {
-        if (on) { m[a] |= 1 << b; m[b] |= 1 << a; } else { m[a] &= ~(1 << b); m[b] &= ~(1 << a); }
-    }
-    internal static void ResetMatrix() => Array.Clear(_ignore);
 
-    public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity,
-        int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
+    public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask, QueryTriggerInteraction queryTriggerInteraction) =>
         SphereCast(origin, 0f, direction, out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
 
     // Colliders that the sphere overlaps at the start are not reported (as in Unity).
-    public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity,
-        int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+    public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask,
+        QueryTriggerInteraction queryTriggerInteraction)
     {
         hitInfo = default;
-        foreach (var h in Cast(origin, radius, direction, maxDistance, layerMask, queryTriggerInteraction, false))
+        foreach (var h in Cast(origin, radius, direction, maxDistance, layerMask, false))
             if (hitInfo.collider == null || h.distance < hitInfo.distance) hitInfo = h;
         return hitInfo.collider != null;
     }
 
-    // Overlapping colliders come back with distance 0, point zero and the normal against the sweep (as in Unity).
-    public static RaycastHit[] SphereCastAll(Vector3 origin, float radius, Vector3 direction, float maxDistance = Mathf.Infinity,
-        int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
-        Cast(origin, radius, direction, maxDistance, layerMask, queryTriggerInteraction, true).ToArray();
+    // Overlapping colliders come back with distance 0 (as in Unity).
+    public static RaycastHit[] SphereCastAll(Vector3 origin, float radius, Vector3 direction, float maxDistance, int layerMask,
+        QueryTriggerInteraction queryTriggerInteraction) =>
+        Cast(origin, radius, direction, maxDistance, layerMask, true).ToArray();
 
-    static List<RaycastHit> Cast(Vector3 o, float r, Vector3 dir, float max, int mask, QueryTriggerInteraction q, bool overlaps)
+    static List<RaycastHit> Cast(Vector3 o, float r, Vector3 dir, float max, int mask, bool overlaps)
     {
         var hits = new List<RaycastHit>();
         float len = dir.magnitude;
@@ -80,12 +56,11 @@ public static class Physics
         var d = dir / len;
         foreach (var c in Object.FindObjectsOfType<Collider>())
         {
-            if (!c.enabled || (mask >> c.gameObject.layer & 1) == 0 || c.isTrigger && q == QueryTriggerInteraction.Ignore) continue;
+            if (!c.enabled || (mask >> c.gameObject.layer & 1) == 0) continue;
             c.Shape(out var mn, out var mx, out float round);
-            float t = Sweep.Cast(3, o, d, max, mn, mx, round + r, out var n);
+            float t = Sweep.Cast(3, o, d, max, mn, mx, round + r, out _);
             if (t < 0 || t == 0 && !overlaps) continue;
-            var p = o + d * t;
-            hits.Add(new RaycastHit { collider = c, distance = t, normal = n, point = t == 0 ? Vector3.zero : Vector3.Max(mn, Vector3.Min(mx, p)) + n * round });
+            hits.Add(new RaycastHit { collider = c, distance = t });
         }
         return hits;
     }

@@ -6,7 +6,7 @@ namespace TMPro;
 public abstract class TMP_Text : MaskableGraphic
 {
     string _text = "";
-    public virtual string text { get => _text; set => _text = value ?? ""; }
+    public string text { get => _text; set => _text = value ?? ""; }
 }
 
 public class TextMeshProUGUI : TMP_Text { }

@@ -1,26 +1,18 @@
 // Stand-in for UnityEngine.Transform: the parent/child tree, sibling order, and local values with
 // world position/rotation/scale computed through the parents.
-using System.Collections;
-
 namespace UnityEngine;
 
-public enum Space { World = 0, Self = 1 }
-
-public class Transform : Component, IEnumerable
+public class Transform : Component
 {
     Transform _parent;
     internal readonly List<Transform> children = new();
     Vector3 _lp, _ls = Vector3.one;
     Quaternion _lr = Quaternion.identity;
 
-    public Transform() { }
-    public Transform(IntPtr pointer) : base(pointer) { }
-
     public Transform parent { get => _parent; set => SetParent(value, true); }
     public Transform root { get { var t = this; while (t._parent != null) t = t._parent; return t; } }
     public int childCount => children.Count;
     public Transform GetChild(int index) => children[index];
-    public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
 
     public void SetParent(Transform p) => SetParent(p, true);
     public void SetParent(Transform p, bool worldPositionStays)
@@ -37,7 +29,6 @@ public class Transform : Component, IEnumerable
             var ps = p == null ? Vector3.one : p.lossyScale;
             _ls = new(Div(scale.x, ps.x), Div(scale.y, ps.y), Div(scale.z, ps.z));
         }
-        if (p != null && !p.gameObject.dontDestroyOnLoad) gameObject.sceneHandle = p.gameObject.sceneHandle;
         gameObject.Refresh();
     }
     internal void DetachFromParent() { _parent?.children.Remove(this); _parent = null; }
@@ -51,9 +42,6 @@ public class Transform : Component, IEnumerable
         var list = _parent.children; list.Remove(this);
         list.Insert(Math.Clamp(index, 0, list.Count), this);
     }
-    public void SetAsFirstSibling() => SetSiblingIndex(0);
-    public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-    public void DetachChildren() { foreach (var c in children.ToArray()) c.SetParent(null, true); }
 
     // Finds a child by name, or by path "a/b/c" (inactive children too, as Unity does).
     public Transform Find(string path)
@@ -68,9 +56,7 @@ public class Transform : Component, IEnumerable
     }
 
     public Vector3 localPosition { get => _lp; set => _lp = value; }
-    public Quaternion localRotation { get => _lr; set => _lr = value.normalized; }
     public Vector3 localScale { get => _ls; set => _ls = value; }
-    public Vector3 localEulerAngles { get => _lr.eulerAngles; set => _lr = Quaternion.Euler(value); }
 
     public Vector3 position
     {
@@ -94,31 +80,12 @@ public class Transform : Component, IEnumerable
         var local = _lp + _lr * Vector3.Scale(_ls, p);
         return _parent == null ? local : _parent.TransformPoint(local);
     }
-    public Vector3 TransformPoint(float x, float y, float z) => TransformPoint(new Vector3(x, y, z));
     public Vector3 InverseTransformPoint(Vector3 p)
     {
         var inParent = _parent == null ? p : _parent.InverseTransformPoint(p);
         var v = Quaternion.Inverse(_lr) * (inParent - _lp);
         return new(Div(v.x, _ls.x), Div(v.y, _ls.y), Div(v.z, _ls.z));
     }
-    public Vector3 TransformDirection(Vector3 d) => rotation * d;
-    public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
-    public Vector3 TransformVector(Vector3 v) => TransformPoint(v) - TransformPoint(Vector3.zero);
-    public Vector3 InverseTransformVector(Vector3 v) => InverseTransformPoint(v) - InverseTransformPoint(Vector3.zero);
-
-    public void Translate(Vector3 v) => Translate(v, Space.Self);
-    public void Translate(Vector3 v, Space space) => position += space == Space.Self ? TransformDirection(v) : v;
-    public void Rotate(Vector3 euler) => Rotate(euler, Space.Self);
-    public void Rotate(Vector3 euler, Space space)
-    {
-        var q = Quaternion.Euler(euler);
-        if (space == Space.Self) localRotation = _lr * q; else rotation = q * rotation;
-    }
-    public void Rotate(float x, float y, float z) => Rotate(new Vector3(x, y, z));
-    public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
-    public void LookAt(Vector3 point) => LookAt(point, Vector3.up);
-    public void LookAt(Vector3 point, Vector3 worldUp) => rotation = Quaternion.LookRotation(point - position, worldUp);
-    public void SetPositionAndRotation(Vector3 p, Quaternion r) { position = p; rotation = r; }
 
     // Instantiate copies the local values; a RectTransform takes over the tree of the Transform it replaces.
     internal void CopyLocal(Transform src) { _lp = src._lp; _lr = src._lr; _ls = src._ls; }

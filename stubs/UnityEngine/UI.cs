@@ -6,7 +6,7 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine
 {
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
+    public enum RenderMode { ScreenSpaceOverlay, WorldSpace = 2 }
 
     public class RectTransform : Transform
     {
@@ -61,9 +61,8 @@ namespace UnityEngine
     public class RectOffset
     {
         public RectOffset() { }
-        public RectOffset(int left, int right, int top, int bottom) => (this.left, this.right, this.top, this.bottom) = (left, right, top, bottom);
+        public RectOffset(int left, int right, int top, int bottom) => (this.left, this.top, this.bottom) = (left, top, bottom);
         public int left { get; set; }
-        public int right { get; set; }
         public int top { get; set; }
         public int bottom { get; set; }
     }
@@ -78,7 +77,7 @@ namespace UnityEngine.UI
 {
     public abstract class Graphic : UIBehaviour
     {
-        public virtual Color color { get; set; } = Color.white;
+        public Color color { get; set; } = Color.white;
         public bool raycastTarget { get; set; } = true;
         // Unity's graphics require a RectTransform; one is added if the object has a plain Transform.
         public RectTransform rectTransform => transform as RectTransform ?? gameObject.AddComponent<RectTransform>();
@@ -88,7 +87,7 @@ namespace UnityEngine.UI
 
     public class Image : MaskableGraphic
     {
-        public enum Type { Simple, Sliced, Tiled, Filled }
+        public enum Type { Simple, Sliced }
         public Sprite sprite { get; set; }
         public Type type { get; set; }
     }
@@ -112,7 +111,7 @@ namespace UnityEngine.UI
             if (transform is not RectTransform box) return;
             var r = box.rect;
             var y = r.yMax - padding.top;
-            foreach (Transform c in box)
+            foreach (var c in box.children)
             {
                 if (c is not RectTransform rt || !c.gameObject.activeSelf) continue;
                 var s = rt.rect.size;
