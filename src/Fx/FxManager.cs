@@ -18,7 +18,7 @@ internal sealed class FxManager
     private const float Rad2Deg = 57.29578f;
 
     private readonly List<FxItem> _items = new();
-    private readonly Random _rng = new();
+    private readonly System.Random _rng = new();
     private GameObject? _root;
 
     public GameObject Root

@@ -30,7 +30,7 @@ internal sealed class BlazeDamage
     private int _errors;
 
     private GameplayPlayerIdentity _identity;
-    private string _baseSource = "";
+    private string _baseSource = "", _trailSource = "";
     private float _damageMultiplier = 1f, _sizeMultiplier = 1f;
     private float? _trailBase;
     private float _nextStats;
@@ -236,9 +236,11 @@ internal sealed class BlazeDamage
     {
         float configured = ModConfig.BlazingDashDamage.Value;
         if (configured > 0f) { _baseSource = $"BlazingDashDamage {configured:0.#}"; return configured; }
-        // The Trail lookup, or its fallback of 15, is cached for the session. A positive
-        // BlazingDashDamage still overrides it on every call.
-        return _trailBase ??= FindTrailBase();
+        // The Trail lookup, or its fallback of 15, is cached for the session with its source label.
+        // A positive BlazingDashDamage still overrides it on every call.
+        float trail = _trailBase ??= FindTrailBase();
+        _baseSource = _trailSource;
+        return trail;
     }
 
     private float FindTrailBase()
@@ -255,7 +257,7 @@ internal sealed class BlazeDamage
                     var s = stats[i];
                     if (s != null && s.Stat == StatType.DAMAGE && s.Value > 0f)
                     {
-                        _baseSource = $"Trail base {s.Value:0.#}";
+                        _trailSource = $"Trail base {s.Value:0.#}";
                         ModLog.Info($"Blazing Dash: base damage per tick = the game's Trail spell " +
                                     $"('{cfg.name}'): {s.Value:0.##}.");
                         return s.Value;
@@ -264,7 +266,7 @@ internal sealed class BlazeDamage
             }
         }
         catch (Exception ex) { ModLog.Warn("Blazing Dash: reading the Trail spell's damage failed (" + Message(ex) + ")."); }
-        _baseSource = $"fallback {FallbackBaseDamage:0}";
+        _trailSource = $"fallback {FallbackBaseDamage:0}";
         ModLog.Warn($"Blazing Dash: the game's Trail spell wasn't found; using {FallbackBaseDamage:0} damage per tick.");
         return FallbackBaseDamage;
     }
@@ -329,15 +331,16 @@ internal sealed class BlazeDamage
         return 1f;
     }
 
-    /// <summary>Hits are credited to the trail, falling back to the first equipped spell, so the
-    /// numbers match the game's own spell behaviour.</summary>
+    /// <summary>Hits are credited to the trail, falling back to the first equipped spell (for good
+    /// once a failed hit switched the credit), so the numbers match the game's own spell behaviour.</summary>
     private void ChooseSpell(PlayerStats stats)
     {
         var list = stats.GetEquippedSpells();
         if (list == null || list.Count == 0) return;
         var word = SpellType.FIRE_TRAIL;
-        // Trail is credited when equipped; otherwise the first equipped spell is.
-        var choice = list.Contains(word) ? word : list[0];
+        // Trail is credited when equipped, until a failed hit switched the credit (SwitchSpell);
+        // otherwise the first equipped spell is.
+        var choice = list.Contains(word) && !_spellSwitched ? word : list[0];
         if (choice == _spell && _spellChosen) return;
         _spellChosen = true;
         _spell = choice;

@@ -71,8 +71,8 @@ internal static class DamageHooks
                 int scanned = 0;
                 foreach (var mb in all)
                 {
-                    // A null entry ends the whole scan, not just that entry.
-                    if (mb == null) break;
+                    // A null entry (a missing script) is skipped; the scan goes on.
+                    if (mb == null) continue;
                     // Only the first 200 components are checked; later health components are never
                     // considered.
                     if (++scanned > 200) break;

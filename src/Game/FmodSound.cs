@@ -146,8 +146,8 @@ internal static class FmodSound
                 {
                     var path = OutString(ev, "getPath");
                     if (!string.IsNullOrEmpty(path)) result.Add(path);
-                    // Listing stops at 5000 paths.
-                    if (result.Count >= 5000) return result;
+                    // Listing stops at 5000 paths, still sorted.
+                    if (result.Count >= 5000) { result.Sort(StringComparer.Ordinal); return result; }
                 }
         }
         catch (Exception ex) { ModLog.Warn("Listing FMOD events failed: " + (ex.InnerException ?? ex).Message); }

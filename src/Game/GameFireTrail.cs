@@ -78,9 +78,9 @@ internal sealed class GameFireTrail
             // A stopped, cooled flame is reused first; a new clone is made only while fewer than
             // 24 exist.
             var f = FreeFlame(now) ?? (_flames.Count < MaxFlames ? Create(t, parent) : null);
-            // Returns true even though nothing was lit, so the caller does not draw its own flame
-            // instead.
-            if (f == null) return true; // short burst, everything still burning
+            // While every flame is still burning, returns true even though nothing was lit, so the
+            // caller does not draw its own flame instead; a clone that couldn't be read returns false.
+            if (f == null) return !_broken; // short burst, everything still burning
             var tf = f.Go.transform;
             tf.position = ground + t.Offset;
             // A random yaw is added on top of the template's rotation.

@@ -1,3 +1,4 @@
+using System.Reflection;
 using SpellBrigadeDash.Core;
 using UnityEngine;
 using Xunit;
@@ -44,6 +45,35 @@ public class BlazeTests
         Assert.True(UnityEngine.Object.FindObjectsOfType<Transform>().Count(t => t.name == "SBD_Flame") >= 3);
         Assert.Equal(93f, level.Enemies[0].hitbox.HealthContainer.CurrentHealth);
     });
+
+    [Fact]
+    public void Blazing_dash_keeps_the_first_equipped_spell_once_a_trail_credited_hit_failed() => Sandbox.Run(() =>
+    {
+        var level = Session.Start("[Dash]\nRechargeSeconds = 1\n[Debug]\nStartRunWithDash = true\n");
+        level.Stats.equippedSpells.Add(SpellType.FIRE_TRAIL); // Trail equipped, Magic Missile first
+        var harmony = new HarmonyLib.Harmony("tests.refuse-trail");
+        foreach (var ctor in typeof(PlayerSpellDamageInfo).GetConstructors())
+            harmony.Patch(ctor, prefix: new(typeof(BlazeTests).GetMethod(nameof(Credit), BindingFlags.NonPublic | BindingFlags.Static)));
+        harmony.Patch(typeof(Hitbox).GetMethod("Hit"), prefix: new(typeof(BlazeTests).GetMethod(nameof(RefuseTrail), BindingFlags.NonPublic | BindingFlags.Static)));
+        DashSystem.Instance.ApplyCard(DashCardId.BlazingDash);
+        var goblin = level.Enemies[0].hitbox.HealthContainer;
+        EngineHost.KeyDown(KeyCode.W);
+        Session.Press(KeyCode.Space, 2.5f); // the first hit fails; Magic Missile is credited from then on
+        EngineHost.KeyUp(KeyCode.W);
+        Assert.Equal(80f, goblin.CurrentHealth);
+        EngineHost.KeyDown(KeyCode.S);
+        Session.Press(KeyCode.Space, 1.5f); // back through the goblin, after the stats were read again
+        EngineHost.KeyUp(KeyCode.S);
+        Assert.Equal(50f, goblin.CurrentHealth);
+        Assert.DoesNotContain("hitting an enemy failed", Session.Log);
+    });
+
+    private static SpellType _credited;
+    private static void Credit(SpellType spellType) => _credited = spellType;
+    private static void RefuseTrail()
+    {
+        if (_credited == SpellType.FIRE_TRAIL) throw new InvalidOperationException("this spell can't be credited");
+    }
 
     [Fact]
     public void BlazeTicks_hits_once_per_tick_and_only_in_live_fire()
