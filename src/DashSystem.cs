@@ -193,8 +193,8 @@ namespace SpellBrigadeDash
 
                 // The bar is told to show only for a live wizard in an unpaused game; its timing
                 // uses unscaled delta.
-                bool state = local != null && Time.timeScale > 0f && !Locator.IsDead(local);
-                _bar.Update(local, _charges, state, now, Time.unscaledDeltaTime);
+                bool show = local != null && Time.timeScale > 0f && !Locator.IsDead(local);
+                _bar.Update(local, _charges, show, now, Time.unscaledDeltaTime);
                 ModLog.StepOnce("frame-ok", "first frame completed");
             }
             catch (Exception ex)
@@ -428,11 +428,11 @@ namespace SpellBrigadeDash
 
             // Clamped to what is left, so the requested total never exceeds the dash distance.
             float goal = Math.Min(d.Speed * dt, d.Remaining);
-            float mover = goal > 0f ? DashMotor.Move(p, d.Dir, goal) : 0f;
+            float moved = goal > 0f ? DashMotor.Move(p, d.Dir, goal) : 0f;
             // Remaining counts requested distance, Travelled the distance actually moved; trails
             // are spaced on the latter.
             d.Remaining -= goal;
-            d.Travelled += mover;
+            d.Travelled += moved;
 
             if (ModConfig.Afterimages.Value && d.Elapsed >= d.NextGhost)
             {
@@ -483,7 +483,7 @@ namespace SpellBrigadeDash
 
             // A wall counts when under 30% of the requested step was moved: asked 0.25, moved 0.05
             // ends the dash.
-            bool hitWall = goal > 0.0001f && mover < goal * 0.3f;
+            bool hitWall = goal > 0.0001f && moved < goal * 0.3f;
             if (d.Remaining <= 0.0001f || hitWall || d.Elapsed >= d.MaxTime)
             {
                 EndDash(p);
@@ -518,23 +518,23 @@ namespace SpellBrigadeDash
                 }
                 // Camera-relative directions flattened onto the ground; without a main camera,
                 // world forward and right are used.
-                Vector3 cam = Vector3.forward;
+                Vector3 forward = Vector3.forward;
                 Vector3 right = Vector3.right;
                 Camera main = Camera.main;
                 if (main != null)
                 {
                     Transform t = main.transform;
-                    cam = t.forward;
-                    cam.y = 0f;
+                    forward = t.forward;
+                    forward.y = 0f;
                     // Looking straight down flattens forward to nothing, so the camera's up stands
                     // in for it.
-                    if (cam.sqrMagnitude < 0.0001f) { cam = t.up; cam.y = 0f; }
-                    cam.Normalize();
+                    if (forward.sqrMagnitude < 0.0001f) { forward = t.up; forward.y = 0f; }
+                    forward.Normalize();
                     right = t.right;
                     right.y = 0f;
                     right.Normalize();
                 }
-                return (cam * move.y + right * move.x).normalized;
+                return (forward * move.y + right * move.x).normalized;
             }
             if (p.LastMoveDir.sqrMagnitude > 0.01f) return p.LastMoveDir;
             // Fall back on facing.

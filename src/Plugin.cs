@@ -99,7 +99,7 @@ internal static class ModLog
     {
         // The stored value is when this key was last logged. For example, with one logged at 3.0
         // s, a repeat at 12.9 s is dropped and one at 13.0 s is logged.
-        if (Throttle.TryGetValue(key, out float until) && now - until < seconds) return;
+        if (Throttle.TryGetValue(key, out float lastLogged) && now - lastLogged < seconds) return;
         Throttle[key] = now;
         Error($"[{key}] {ex.GetType().Name}: {ex.Message}\n{ex.StackTrace}");
     }

@@ -35,7 +35,7 @@ public static class ListFit
         }
         // E.g. room 400, rows 380 and count 5 give (400 - 380) / 4 = 5, within [min, base]; if the
         // rows alone overflow, the value goes negative and minSpacing wins.
-        float room2 = (room - rowsHeight) / (count - 1);
-        return Math.Max(minSpacing, Math.Min(baseSpacing, room2));
+        float fittedGap = (room - rowsHeight) / (count - 1);
+        return Math.Max(minSpacing, Math.Min(baseSpacing, fittedGap));
     }
 }

@@ -108,22 +108,22 @@ internal static class DamageReference
         if (all == null || all.Length == 0) return "none";
         var names = new Dictionary<string, List<float>>();
         var bases = new Dictionary<string, float>();
-        int released = 0;
+        int live = 0;
         foreach (var o in all)
         {
             var c = o?.TryCast<EnemyHealthContainer>();
             if (c == null) continue;
-            released++;
+            live++;
             string name = Clean(c.gameObject.name) + (c.IsBoss ? " (boss)" : "");
             if (!names.TryGetValue(name, out var list)) names[name] = list = new List<float>();
             list.Add(c.MaxHealth);
             // When a kind's containers differ, the base figure shown comes from the last one seen.
             bases[name] = c.maxHealth;
         }
-        if (released == 0) return "none";
+        if (live == 0) return "none";
         // Only the 12 most numerous kinds are listed, but the leading count covers every live
         // enemy.
-        return released + ": " + string.Join("; ", names.OrderByDescending(g => g.Value.Count).Take(12)
+        return live + ": " + string.Join("; ", names.OrderByDescending(g => g.Value.Count).Take(12)
             .Select(g => $"{g.Key} x{g.Value.Count} max HP {Range(g.Value)} (base {F(bases[g.Key])})"));
     }
 

@@ -103,17 +103,17 @@ namespace SpellBrigadeDash.Discovery
                 sb.AppendLine("Calls on your wizard:");
                 foreach (var kv in DamageHooks.CallsOnLocal) sb.AppendLine($"  {kv.Key}: {kv.Value}");
                 sb.AppendLine("All damage-like methods in game code:");
-                int n2 = 0;
+                int listed = 0;
                 foreach (var t in Il2CppNames.GameTypes().OrderBy(t => t.FullName))
                 {
                     // The inner break only leaves the method loop, so the outer loop re-checks the
                     // shared cap of 400 lines.
-                    if (n2 >= 400) break;
+                    if (listed >= 400) break;
                     foreach (var m in SafeMethods(t))
                         if (DamageHooks.IsDamageLikeName(m.Name) && !m.IsSpecialName)
                         {
                             sb.AppendLine("  " + MethodTracer.Label(m) + " : " + MethodTracer.Pretty(m.ReturnType) + (m.IsStatic ? "  [static]" : ""));
-                            if (++n2 >= 400) break;
+                            if (++listed >= 400) break;
                         }
                 }
             });

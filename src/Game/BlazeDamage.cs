@@ -337,10 +337,10 @@ internal sealed class BlazeDamage
     {
         var list = stats.GetEquippedSpells();
         if (list == null || list.Count == 0) return;
-        var word = SpellType.FIRE_TRAIL;
+        var trail = SpellType.FIRE_TRAIL;
         // Trail is credited when equipped, until a failed hit switched the credit (SwitchSpell);
         // otherwise the first equipped spell is.
-        var choice = list.Contains(word) && !_spellSwitched ? word : list[0];
+        var choice = list.Contains(trail) && !_spellSwitched ? trail : list[0];
         if (choice == _spell && _spellChosen) return;
         _spellChosen = true;
         _spell = choice;
@@ -352,8 +352,8 @@ internal sealed class BlazeDamage
     /// <summary>The identity of the wizard you play: the first one owned by this client.</summary>
     private static GameplayPlayerIdentity FindLocalIdentity()
     {
-        var ids = Il2CppInterop.Runtime.Il2CppType.Of<GameplayPlayerIdentity>();
-        var all = UnityEngine.Object.FindObjectsOfType(ids, false);
+        var identityType = Il2CppInterop.Runtime.Il2CppType.Of<GameplayPlayerIdentity>();
+        var all = UnityEngine.Object.FindObjectsOfType(identityType, false);
         if (all == null) return null;
         foreach (var obj in all)
         {

@@ -118,7 +118,7 @@ namespace SpellBrigadeDash.Game
                 if (stats == null) continue;
                 var spells = stats.GetEquippedSpells();
                 if (spells == null || spells.Count == 0) continue;
-                var element = spells[0];
+                var spell = spells[0];
                 for (int i = 0; i < enemies.Count; i++)
                 {
                     var e = enemies[i];
@@ -131,7 +131,7 @@ namespace SpellBrigadeDash.Game
                     if (!r.Ticks.InFlame(at.x, at.z, 0.5f, now)) continue; // the hit radius
                     if (!r.Ticks.TryHit(e.Pointer.ToInt64(), now)) continue;
                     // The game's own element-tagged hit on the host.
-                    var info = new PlayerSpellDamageInfo(owner, element, new IPlayerStats(stats.Pointer))
+                    var info = new PlayerSpellDamageInfo(owner, spell, new IPlayerStats(stats.Pointer))
                     {
                         Damage = r.PerTick,
                         Element = ElementType.Fire,

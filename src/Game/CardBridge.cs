@@ -22,7 +22,7 @@ namespace SpellBrigadeDash.Game
         private const float TextCheckInterval = 10f;
 
         /// <summary>True while the templates carry their shop stats.</summary>
-        private static bool _carryingSafeStat;
+        private static bool _carryingShopStat;
 
         public static string Status { get; private set; } = "waiting for a run";
         public static List<string> Log { get; } = new();
@@ -250,7 +250,7 @@ namespace SpellBrigadeDash.Game
             foreach (var card in wanted)
                 for (var i = 0; i < Copies(card); i++)
                 {
-                    var safe = _carryingSafeStat;
+                    var safe = _carryingShopStat;
                     var stat = safe ? ShopStat(card.Id) : RestStat(card.Id);
                     var item = new CharacterImprovementItem(TitleKey(card.Id), DescriptionKey(card.Id), stat, 0f, Rarity(card), CardIcons.For(card.Id) ?? _icon, 1_000_000_000f);
                     list.Add(item);
@@ -264,19 +264,19 @@ namespace SpellBrigadeDash.Game
         }
 
         /// <summary>
-        /// Puts every template on its shop stat (<paramref name="safe"/>) or back on its rest stat.
+        /// Puts every template on its shop stat (<paramref name="shop"/>) or back on its rest stat.
         /// </summary>
-        private static void SetCarrier(bool safe, string why)
+        private static void SetCarrier(bool shop, string why)
         {
-            if (_carryingSafeStat == safe) return;
-            _carryingSafeStat = safe;
+            if (_carryingShopStat == shop) return;
+            _carryingShopStat = shop;
             foreach (var o in OurList)
             {
-                try { if (OurItems.TryGetValue(o.Pointer, out var id)) o._Stat_k__BackingField = safe ? ShopStat(id) : RestStat(id); }
+                try { if (OurItems.TryGetValue(o.Pointer, out var id)) o._Stat_k__BackingField = shop ? ShopStat(id) : RestStat(id); }
                 catch { }
             }
-            var type = $"carrier-{safe}";
-            ModLog.StepOnce(type, $"cards: carrier stats -> {(safe ? "shop" : "rest")} stats ({why})");
+            var type = $"carrier-{shop}";
+            ModLog.StepOnce(type, $"cards: carrier stats -> {(shop ? "shop" : "rest")} stats ({why})");
         }
 
         /// <summary>
@@ -288,11 +288,11 @@ namespace SpellBrigadeDash.Game
             try
             {
                 _icon ??= PickIcon(list);
-                CharacterImprovementItem commonNonWeapon = null;
-                for (var i = 0; i < list.Count && commonNonWeapon == null; i++)
+                CharacterImprovementItem realDodge = null;
+                for (var i = 0; i < list.Count && realDodge == null; i++)
                 {
                     var o = list[i]?.TryCast<CharacterImprovementItem>();
-                    if (o != null && !OurItems.ContainsKey(o.Pointer) && o.Stat == StatType.Dodge && o.Rarity == RarityType.Common) commonNonWeapon = o;
+                    if (o != null && !OurItems.ContainsKey(o.Pointer) && o.Stat == StatType.Dodge && o.Rarity == RarityType.Common) realDodge = o;
                 }
                 var a = new CharacterImprovementItem("SBD_Probe_A", "SBD_Probe_A", RestStat(DashCardId.ExtraCharge), 0, RarityType.Common, _icon, 1e9f);
                 var aHigh = new CharacterImprovementItem("SBD_Probe_A2", "SBD_Probe_A2", RestStat(DashCardId.ExtraCharge), 0, RarityType.Rare, _icon, 1e9f);
@@ -301,9 +301,9 @@ namespace SpellBrigadeDash.Game
                 var note = new System.Text.StringBuilder("Shop card comparison (game's own rules): ");
                 note.Append($"two different dash cards: equivalent={a.IsEquivalentIgnoringRarity(b)}, same-for-bans={CharacterImprovementBanRule.IsSame(a, b)}");
                 note.Append($"; two copies of one dash card: equivalent={a.IsEquivalentIgnoringRarity(aHigh)}, same-for-bans={CharacterImprovementBanRule.IsSame(a, aHigh)}");
-                if (commonNonWeapon != null)
-                    note.Append($"; a Dodge-carrying dash card vs the real Dodge card: equivalent={dodge.IsEquivalentIgnoringRarity(commonNonWeapon)}, " +
-                        $"same-for-bans={CharacterImprovementBanRule.IsSame(dodge, commonNonWeapon)}");
+                if (realDodge != null)
+                    note.Append($"; a Dodge-carrying dash card vs the real Dodge card: equivalent={dodge.IsEquivalentIgnoringRarity(realDodge)}, " +
+                        $"same-for-bans={CharacterImprovementBanRule.IsSame(dodge, realDodge)}");
                 Note(note.ToString());
             }
             catch (Exception e) { Note("Shop card comparison failed: " + e.Message); }
@@ -367,7 +367,7 @@ namespace SpellBrigadeDash.Game
             bool open;
             try { open = manager.IsShopPanelActive; } catch { return; }
             if (open) SetCarrier(true, "shop open");
-            else if (_carryingSafeStat) SetCarrier(false, "shop closed");
+            else if (_carryingShopStat) SetCarrier(false, "shop closed");
             if (open && !_shopWasOpen && ModConfig.DiscoveryEnabled.Value)
             {
                 var items = manager.itemsCurrentlyInStore;

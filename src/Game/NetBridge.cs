@@ -15,7 +15,7 @@ namespace SpellBrigadeDash.Game;
 internal static class NetBridge
 {
     // Assembly name to pretty name. The Il2Cpp builds get an "Il2Cpp" prefix.
-    private static readonly (string Namespace, string Pretty)[] Known =
+    private static readonly (string Assembly, string Pretty)[] Known =
     {
         ("Mirror",                              "Mirror"),
         ("FishNet.Runtime",                     "FishNet"),
@@ -47,11 +47,11 @@ internal static class NetBridge
             .ToHashSet(StringComparer.OrdinalIgnoreCase);
 
         var found = new List<string>();
-        foreach (var (ns, pretty) in Known)
+        foreach (var (assembly, pretty) in Known)
         {
             // A loaded assembly "Il2CppMirror" gives "Mirror (Mirror)".
-            if (present.Contains(ns) || present.Contains("Il2Cpp" + ns))
-                found.Add(pretty + " (" + ns + ")");
+            if (present.Contains(assembly) || present.Contains("Il2Cpp" + assembly))
+                found.Add(pretty + " (" + assembly + ")");
         }
         return found.Distinct().ToList();
     }

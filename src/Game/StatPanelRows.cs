@@ -257,15 +257,15 @@ internal static partial class StatPanelRows
     {
         // The copied entry and its localised title are switched off, so only Fill writes the
         // row's texts.
-        var donor = go.GetComponent<PlayerStatEntry>();
+        var entry = go.GetComponent<PlayerStatEntry>();
         TMP_Text? title = null;
         TMP_Text? value = null;
         Image? icon = null;
-        if (donor != null)
+        if (entry != null)
         {
-            value = donor.valueText;
-            icon = donor.statIcon; // the stat's own marker -- the one to swap the card's art into
-            var titleEvent = donor.statTitle;
+            value = entry.valueText;
+            icon = entry.statIcon; // the stat's own marker -- the one to swap the card's art into
+            var titleEvent = entry.statTitle;
             if (titleEvent != null)
             {
                 // With its localised title event off, a language change can't write the copied
@@ -276,7 +276,7 @@ internal static partial class StatPanelRows
 
             // The entry itself is off as well, so it doesn't refresh the value text with the
             // copied stat's number.
-            donor.enabled = false;
+            entry.enabled = false;
         }
 
         if (title == null || value == null)
@@ -338,7 +338,7 @@ internal static partial class StatPanelRows
         if (layout == null || box == null) return;
 
         var count = 0;
-        var containerHeight = 0f;
+        var rowsHeight = 0f;
         // The smallest positive height among the active children stands for "a row". Zero-height
         // children are still counted and summed.
         var rowHeight = float.MaxValue;
@@ -351,7 +351,7 @@ internal static partial class StatPanelRows
 
             var height = rt.rect.height;
             count++;
-            containerHeight += height;
+            rowsHeight += height;
             if (height > 0f) rowHeight = Math.Min(rowHeight, height);
         }
         // No active child with a positive height, so there is nothing to size the gap from.
@@ -362,7 +362,7 @@ internal static partial class StatPanelRows
             ListFit.DesignedRoom(DesignedRows, rowHeight, panel.BaseSpacing));
         // The floor is a fifth of the smallest row as overlap: with rows 40 high, the gap goes no
         // lower than -8.
-        var spacing = ListFit.Spacing(innerRoom, containerHeight, count, panel.BaseSpacing, -0.2f * rowHeight);
+        var spacing = ListFit.Spacing(innerRoom, rowsHeight, count, panel.BaseSpacing, -0.2f * rowHeight);
         // Only a real change is written, so an unchanged fit doesn't set the layout's spacing
         // every refresh.
         if (Math.Abs(layout.spacing - spacing) > 0.05f) layout.spacing = spacing;
@@ -373,9 +373,9 @@ internal static partial class StatPanelRows
         panel.LastFit = key;
         // Height left over after the gaps. For example, 10 rows 400 high with a gap of -2 take 400
         // - 18 = 382; in 370 of room that is 12 too tall. Half a unit or less is not reported.
-        var over = containerHeight + spacing * (count - 1) - innerRoom;
+        var over = rowsHeight + spacing * (count - 1) - innerRoom;
         ModLog.Info(
-            $"Stats panel '{panel.Name}': {count} rows ({containerHeight:0} high) in {innerRoom:0} of room, " +
+            $"Stats panel '{panel.Name}': {count} rows ({rowsHeight:0} high) in {innerRoom:0} of room, " +
             $"gap {panel.BaseSpacing:0.#} -> {spacing:0.#}" +
             (over > 0.5f ? $"; still {over:0} too tall." : "."));
     }
@@ -417,15 +417,15 @@ internal static partial class StatPanelRows
 
         var root = _pause.transform;
         var showing = new HashSet<string>();
-        foreach (var graphic in _pause.GetComponentsInChildren<RectTransform>(false))
+        foreach (var rt in _pause.GetComponentsInChildren<RectTransform>(false))
         {
             // At most 150 paths per look; the rest are skipped.
-            if (graphic == null || showing.Count >= 150) continue;
+            if (rt == null || showing.Count >= 150) continue;
 
-            var path = RelPath(graphic.transform, root, out var depth);
+            var path = RelPath(rt.transform, root, out var depth);
             if (depth == 0 || depth > 5) continue;
             // Faded out entirely by a canvas group above it.
-            if (GroupAlpha(graphic.transform) <= 0.01f) continue;
+            if (GroupAlpha(rt.transform) <= 0.01f) continue;
 
             showing.Add(path);
         }
@@ -435,13 +435,13 @@ internal static partial class StatPanelRows
         _pauseShowing = showing;
         if (added.Count == 0 && gone.Count == 0) return;
 
-        var both = new StringBuilder("Escape menu on screen now:");
-        foreach (var w in added) both.Append("\n  + ").Append(w);
-        foreach (var w in gone) both.Append("\n  - ").Append(w);
+        var note = new StringBuilder("Escape menu on screen now:");
+        foreach (var w in added) note.Append("\n  + ").Append(w);
+        foreach (var w in gone) note.Append("\n  - ").Append(w);
         // Each added or gone path counts as a line. The limit is checked only on entry, so one
         // pass can go past it.
         _pauseLogged += added.Count + gone.Count;
-        ModLog.Info(both.ToString());
+        ModLog.Info(note.ToString());
     }
 
     private static float GroupAlpha(Transform t)

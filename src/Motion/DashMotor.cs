@@ -200,9 +200,9 @@ internal static class DashMotor
                 // then all three rays coincide.
                 var side = Vector3.Cross(Vector3.up, dir).normalized * r;
                 float best = distance;
-                Vector3[] heights = { origin, origin + side, origin - side };
-                foreach (var h in heights)
-                    if (Physics.Raycast(h, dir, out var hit, distance + r + Skin, mask,
+                Vector3[] rayOrigins = { origin, origin + side, origin - side };
+                foreach (var rayOrigin in rayOrigins)
+                    if (Physics.Raycast(rayOrigin, dir, out var hit, distance + r + Skin, mask,
                                         QueryTriggerInteraction.Ignore))
                         best = Math.Min(best, Math.Max(0f, hit.distance - r - Skin));
                 return best;
