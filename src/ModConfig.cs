@@ -522,18 +522,18 @@ namespace SpellBrigadeDash
             ModLog.Info($"Config updated to version {CurrentConfigVersion} ({changed.Count} setting(s) reset to the new defaults).");
         }
 
-        public static string DebugKeyPath(SpellBrigadeDash.Controls.DebugKey key)
+        public static string DebugKeyPath(DebugKey key)
         {
             // Every DebugKey not listed above, EtherealStep included, falls through to
             // KeyEtherealStep.
             return key switch
             {
-                SpellBrigadeDash.Controls.DebugKey.Report => KeyReport.Value,
-                SpellBrigadeDash.Controls.DebugKey.ToggleDash => KeyToggleDash.Value,
-                SpellBrigadeDash.Controls.DebugKey.ExtraCharge => KeyExtraCharge.Value,
-                SpellBrigadeDash.Controls.DebugKey.QuickRecovery => KeyQuickRecovery.Value,
-                SpellBrigadeDash.Controls.DebugKey.LongStride => KeyLongStride.Value,
-                SpellBrigadeDash.Controls.DebugKey.BlazingDash => KeyBlazingDash.Value,
+                DebugKey.Report => KeyReport.Value,
+                DebugKey.ToggleDash => KeyToggleDash.Value,
+                DebugKey.ExtraCharge => KeyExtraCharge.Value,
+                DebugKey.QuickRecovery => KeyQuickRecovery.Value,
+                DebugKey.LongStride => KeyLongStride.Value,
+                DebugKey.BlazingDash => KeyBlazingDash.Value,
                 _ => KeyEtherealStep.Value,
             };
         }

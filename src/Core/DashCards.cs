@@ -73,6 +73,6 @@ public static class DashCards
     {
         // Math.Round on a double rounds halves to even: 0.3 gives "30%", and 0.125 (12.5) gives
         // "12%".
-        return $"{Math.Round((double)(v * 100f))}%";
+        return $"{Math.Round(v * 100f)}%";
     }
 }

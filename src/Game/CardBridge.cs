@@ -250,8 +250,7 @@ namespace SpellBrigadeDash.Game
             foreach (var card in wanted)
                 for (var i = 0; i < Copies(card); i++)
                 {
-                    var safe = _carryingShopStat;
-                    var stat = safe ? ShopStat(card.Id) : RestStat(card.Id);
+                    var stat = _carryingShopStat ? ShopStat(card.Id) : RestStat(card.Id);
                     var item = new CharacterImprovementItem(TitleKey(card.Id), DescriptionKey(card.Id), stat, 0f, Rarity(card), CardIcons.For(card.Id) ?? _icon, 1_000_000_000f);
                     list.Add(item);
                     OurList.Add(item);
@@ -275,8 +274,7 @@ namespace SpellBrigadeDash.Game
                 try { if (OurItems.TryGetValue(o.Pointer, out var id)) o._Stat_k__BackingField = shop ? ShopStat(id) : RestStat(id); }
                 catch { }
             }
-            var type = $"carrier-{shop}";
-            ModLog.StepOnce(type, $"cards: carrier stats -> {(shop ? "shop" : "rest")} stats ({why})");
+            ModLog.StepOnce($"carrier-{shop}", $"cards: carrier stats -> {(shop ? "shop" : "rest")} stats ({why})");
         }
 
         /// <summary>

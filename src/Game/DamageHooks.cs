@@ -192,7 +192,7 @@ internal static class DamageHooks
         {
             // An instance that is not a Component is never blocked.
             if (instance is not Component c) return false;
-            var go = c.gameObject; var ptr = go.Pointer;
+            var ptr = c.gameObject.Pointer;
             bool inv = Invulnerability.IsInvulnerable(ptr);
             if (_localPtrs.Contains(ptr))
             {

@@ -13,8 +13,8 @@ namespace SpellBrigadeDash.Game;
 /// </summary>
 internal static class FmodSound
 {
-    private const System.Reflection.BindingFlags Static = BindingFlags.Public | BindingFlags.Static;
-    private const System.Reflection.BindingFlags Instance = BindingFlags.Public | BindingFlags.Instance;
+    private const BindingFlags Static = BindingFlags.Public | BindingFlags.Static;
+    private const BindingFlags Instance = BindingFlags.Public | BindingFlags.Instance;
 
     private static bool _resolved;
     private static Type _runtimeManager;
@@ -61,7 +61,7 @@ internal static class FmodSound
 
     /// <summary>One-off play of an explicit path with its own guard: a path
     /// that fails once is remembered and never played again this session.</summary>
-    private static readonly System.Collections.Generic.HashSet<string> FailedPaths =
+    private static readonly HashSet<string> FailedPaths =
         new(StringComparer.Ordinal);
 
     public static void PlayEvent(string path, Vector3 position)

@@ -49,14 +49,14 @@ internal sealed class GameFireTrail
         public float FreeAt;
     }
 
-    private GameFireTrail.Template _template;
+    private Template _template;
     /// <summary>
     /// Holds the player Id the template was built for; it is 0 after Clear.
     /// </summary>
     private long _templateFor;
     private bool _broken;
     private bool _activationWarned;
-    private readonly List<GameFireTrail.Flame> _flames = new();
+    private readonly List<Flame> _flames = new();
     private readonly System.Random _rng = new();
 
     /// <summary>Human-readable line for the discovery report.</summary>
@@ -110,7 +110,7 @@ internal sealed class GameFireTrail
 
     /// <summary>Switches <paramref name="f"/>'s effect object on when it is off
     /// (logged once).</summary>
-    private void EnsureEffectActive(GameFireTrail.Flame f)
+    private void EnsureEffectActive(Flame f)
     {
         if (f.Effect == null || f.Effect.activeSelf) return;
         f.Effect.SetActive(true);
@@ -133,7 +133,7 @@ internal sealed class GameFireTrail
             if (f.Go == null) { _flames.RemoveAt(i); continue; }
             if (!f.Burning || now < f.StopAt) continue;
             f.Burning = false;
-            f.FreeAt = now + GameFireTrail.ReuseDelay;
+            f.FreeAt = now + ReuseDelay;
             try { f.Stop.Invoke(f.Visualizer, null); }
             catch (Exception ex)
             {
@@ -154,14 +154,14 @@ internal sealed class GameFireTrail
         _templateFor = 0;
     }
 
-    private GameFireTrail.Flame FreeFlame(float now)
+    private Flame FreeFlame(float now)
     {
         foreach (var f in _flames)
             if (!f.Burning && now >= f.FreeAt && f.Go != null) return f;
         return null;
     }
 
-    private GameFireTrail.Flame Create(GameFireTrail.Template t, Transform parent)
+    private Flame Create(Template t, Transform parent)
     {
         ModLog.StepOnce("game-fire-clone", "fx: cloning the wizard's FireVisualizer");
         // The clone is a copy of the source object with its children, placed under the given
@@ -188,12 +188,12 @@ internal sealed class GameFireTrail
         }
         // If the clone can't be read, the whole trail is disabled, not just this flame.
         if (viz == null) { UnityEngine.Object.Destroy(go); Disable("the cloned FireVisualizer couldn't be read"); return null; }
-        var f = new GameFireTrail.Flame(go, viz, effect, t.Stop);
+        var f = new Flame(go, viz, effect, t.Stop);
         _flames.Add(f);
         return f;
     }
 
-    private GameFireTrail.Template GetTemplate(PlayerInfo p)
+    private Template GetTemplate(PlayerInfo p)
     {
         // The template is cached per player Id; a destroyed source forces a rebuild.
         if (_template != null && _templateFor == p.Id && _template.Source != null) return _template;
@@ -218,11 +218,11 @@ internal sealed class GameFireTrail
                 theme = Enum.GetValues(pars[0].ParameterType).GetValue(0);
                 ModLog.Warn($"Game fire trail: unknown Effects.GameFireTheme '{want}', using '{theme}'. Options: {string.Join(", ", Enum.GetNames(pars[0].ParameterType))}.");
             }
-            var tf = ((Component)mb).transform;
+            var tf = mb.transform;
             // The offset and rotation are captured in world space once, and lossyScale becomes the
             // base for every clone's localScale.
-            _template = new GameFireTrail.Template(((Component)mb).gameObject, type, play, stop, theme, tf.position - p.RootT.position, tf.rotation, tf.lossyScale);
-            Status = $"the game's own fire (FireVisualizer '{((Component)mb).gameObject.name}', theme {theme}, scale {ModConfig.GameFireScale.Value:0.##})";
+            _template = new Template(mb.gameObject, type, play, stop, theme, tf.position - p.RootT.position, tf.rotation, tf.lossyScale);
+            Status = $"the game's own fire (FireVisualizer '{mb.gameObject.name}', theme {theme}, scale {ModConfig.GameFireScale.Value:0.##})";
             ModLog.Info("Blazing Dash trail: " + Status);
             return _template;
         }

@@ -164,7 +164,7 @@ internal static class NativeCode
         if (box == 0) return 0;
         // Wrap picks the MethodInfo layout for the running Unity version, so Flags and
         // MethodPointer are read at the correct offsets.
-        var info = Il2CppInterop.Runtime.Runtime.UnityVersionHandler.Wrap((Il2CppInterop.Runtime.Runtime.Il2CppMethodInfo*)box);
+        var info = UnityVersionHandler.Wrap((Il2CppMethodInfo*)box);
         isAbstract = ((ushort)info.Flags & 0x0400) != 0; // METHOD_ATTRIBUTE_ABSTRACT
         return info.MethodPointer;
     }
