@@ -27,7 +27,7 @@ namespace SpellBrigadeDash
 
         public void OnApplicationQuit()
         {
-            ModLog.Step("clean exit");
+            ModLog.Step(ModLog.CleanExit);
         }
     }
 }

@@ -35,7 +35,7 @@ namespace SpellBrigadeDash.Discovery
         public static void Write(DashSystem sys, string reason)
         {
             var sb = new StringBuilder(256 * 1024);
-            sb.AppendLine("SpellBrigadeDash 0.5.1 discovery report");
+            sb.AppendLine($"{Plugin.Name} {Plugin.Version} discovery report");
             // Local time, not UTC.
             sb.AppendLine($"Written: {DateTime.Now:yyyy-MM-dd HH:mm:ss}  (reason: {reason})");
 
@@ -268,8 +268,8 @@ namespace SpellBrigadeDash.Discovery
             R("LayerMask.NameToLayer(Obstacles)", () => LayerMask.NameToLayer("Obstacles").ToString());
             if (p != null && !p.IsDestroyed)
             {
-                // Searches within 2 units on all NavMesh areas (-1).
-                R("NavMesh.SamplePosition at wizard", () => UnityEngine.AI.NavMesh.SamplePosition(p.RootT.position, out var h, 2f, -1) ? $"on NavMesh at {h.position}" : "not on NavMesh");
+                // Searches within 2 units on all NavMesh areas.
+                R("NavMesh.SamplePosition at wizard", () => UnityEngine.AI.NavMesh.SamplePosition(p.RootT.position, out var h, 2f, UnityEngine.AI.NavMesh.AllAreas) ? $"on NavMesh at {h.position}" : "not on NavMesh");
                 // The first use computes the blocking mask and stores it on the player, so later
                 // calls and the dash reuse it. Writing the report therefore changes p.CachedMask.
                 R("wall distance ahead (obstacles)", () => DashMotor.ObstacleDistance(p, p.RootT.position, p.RootT.forward, 10f, p.CachedMask ?? (p.CachedMask = DashMotor.BlockingMask(p)).Value).ToString("0.00"));

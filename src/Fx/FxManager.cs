@@ -15,7 +15,6 @@ namespace SpellBrigadeDash.Fx;
 internal sealed class FxManager
 {
     private const int MaxItems = 260;
-    private const float Rad2Deg = 57.29578f;
 
     private readonly List<FxItem> _items = new();
     private readonly System.Random _rng = new();
@@ -283,7 +282,7 @@ internal sealed class FxManager
         ModLog.StepOnce("streak", "fx: first speed streak");
         float s = p.VisualSize;
         Vector3 left = Side(p, dashDir);
-        Vector3 up = p.Is2D ? new Vector3(0f, 1f, 0f) : Vector3.up;
+        Vector3 up = Vector3.up;
         float length = s * Range(0.9f, 1.6f);
         var pos = bodyCenter + left * Range(-0.45f, 0.45f) * s + up * Range(-0.35f, 0.35f) * s
                   - dashDir * length * Range(0.4f, 0.8f);
@@ -513,7 +512,7 @@ internal sealed class FxManager
         {
             if (_is2D)
             {
-                float angle = MathF.Atan2(_dir.y, _dir.x) * Rad2Deg;
+                float angle = MathF.Atan2(_dir.y, _dir.x) * Mathf.Rad2Deg;
                 _t.rotation = Quaternion.Euler(0f, 0f, angle);
             }
             else if (cam != null)

@@ -161,7 +161,7 @@ internal static class FmodSound
     /// </summary>
     private static IEnumerable<object> OutArray(object target, string method)
     {
-        var m = target.GetType().GetMethods(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public)
+        var m = target.GetType().GetMethods(Instance)
             .FirstOrDefault(x => x.Name == method && x.GetParameters().Length == 1 && x.GetParameters()[0].IsOut);
         if (m == null) yield break;
         var args = new object[1];
@@ -172,7 +172,7 @@ internal static class FmodSound
 
     private static string OutString(object target, string method)
     {
-        var m = target.GetType().GetMethods(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public)
+        var m = target.GetType().GetMethods(Instance)
             .FirstOrDefault(x => x.Name == method && x.GetParameters().Length == 1 && x.GetParameters()[0].IsOut);
         if (m == null) return null;
         var args = new object[1];
