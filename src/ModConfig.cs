@@ -524,7 +524,7 @@ namespace SpellBrigadeDash
 
         public static string DebugKeyPath(DebugKey key)
         {
-            // Every DebugKey not listed above, EtherealStep included, falls through to
+            // Every DebugKey not listed below, EtherealStep included, falls through to
             // KeyEtherealStep.
             return key switch
             {

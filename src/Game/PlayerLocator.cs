@@ -23,7 +23,7 @@ namespace SpellBrigadeDash.Game
     /// hierarchy to the character root (where a CharacterController / Rigidbody2D / Rigidbody lives), records
     /// the components from the anchor up to the root, every GameObject below the root, and the main body renderer.
     /// </summary>
-    internal sealed partial class PlayerLocator
+    internal sealed class PlayerLocator
     {
         /// <summary>
         /// Game time of the next search. 0 makes the next Update search at once.

@@ -44,7 +44,7 @@ public sealed class StandInLevel
     public StatPanel_Player StatsPanel;
     public PauseMenuManager PauseMenu;
 
-    // Assets (objects without a GameObject) outlive scene loads, as loaded assets do; EngineHost.Reset destroys them.
+    // Assets (objects without a GameObject) outlive scene loads, as loaded assets do.
     private static StoreItemDatabase _database;
     private static StringTable _shopTexts;
     private static readonly Dictionary<string, Sprite> Sprites = new();

@@ -20,7 +20,7 @@ public sealed class GameObject : Object
     public bool activeInHierarchy => !destroyed && _active && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
     public void SetActive(bool value) { if (_active == value) return; _active = value; Refresh(); }
 
-    // Builds a component as contract 5 says: parameterless constructor, else the only (IntPtr) one.
+    // Builds a component: its parameterless constructor, else its only (IntPtr) one.
     public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
     public Component AddComponent(Type type)
     {
