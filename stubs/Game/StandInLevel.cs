@@ -222,8 +222,7 @@ public sealed class StandInLevel
                      StatType.HealthRegeneration, StatType.Luck, StatType.MaxHealth, StatType.MovementSpeed, StatType.PickupRadius, StatType.Size, StatType.XPGain })
             checker.nonSpellStats.Add(s);
 
-        var go = new GameObject("StoreManager");
-        Shop = go.AddComponent<StoreManager>();
+        Shop = new GameObject("StoreManager").AddComponent<StoreManager>();
         Shop.storeInventoryGeneratorFactory = new StoreInventoryGeneratorFactory { storeItemDatabase = Database, isStatApplicableChecker = checker };
         var canvas = Ui<Canvas>("StoreCanvas", null, new Vector2(1920f, 1080f));
         Shop.shopPanel = Ui<Image>("ShopPanel", canvas.transform, new Vector2(900f, 500f)).gameObject;

@@ -61,10 +61,10 @@ public class CharacterController : Collider
                 float t = Sweep.Cast(3, pos + mid, d, best, mn - up, mx + up, round + r, out var cn);
                 if (t > 0 && t < best) { best = t; n = cn; hit = true; }   // 0 = already touching: not blocked
             }
-            float go = hit ? Math.Max(0f, best - Contact) : len;
-            pos += d * go;
+            float advance = hit ? Math.Max(0f, best - Contact) : len;
+            pos += d * advance;
             if (!hit) break;
-            motion = d * (len - go);
+            motion = d * (len - advance);
             motion -= n * Math.Min(0f, Vector3.Dot(motion, n));   // slide along the surface
         }
         transform.position = pos;

@@ -54,9 +54,7 @@ public class IFrameTests
         Dash();
         other.TakeDamage(10f);
         Assert.Equal(80f, other.CurrentHealth);
-        var sb = new System.Text.StringBuilder();
-        DashSystem.Instance.AppendStatus(sb);
-        Assert.Contains("other players' detected 2", sb.ToString()); // both moves were seen as dashes
+        Assert.Contains("other players' detected 2", Mod.Status()); // both moves were seen as dashes
     });
 
     [Fact]

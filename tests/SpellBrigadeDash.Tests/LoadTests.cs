@@ -17,8 +17,7 @@ public class LoadTests
 
         // The session ends without its clean exit: the next start names its last STEP.
         ModLog.Step("frame: dashing into the wall");
-        var root = Session.Root;
-        BepInEx.Unity.IL2CPP.StandInChainloader.LoadPlugin<Plugin>(root);
+        BepInEx.Unity.IL2CPP.StandInChainloader.LoadPlugin<Plugin>(Session.Root);
         Assert.Equal("frame: dashing into the wall", ModLog.PreviousCrashStep);
         Assert.Contains("its last step was: frame: dashing into the wall", Session.Log);
     });
